@@ -76,6 +76,17 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   internal static int LiveObjectCount { get { lock (gate) { return objects.Count; } } }
 
+  /// <summary>
+  /// The live object behind a handle, or null.
+  /// </summary>
+  internal static object ObjectAt(IntPtr handle) {
+    lock (gate) {
+      object o;
+      objects.TryGetValue(handle, out o);
+      return o;
+    }
+  }
+
   internal static T[] LiveObjects<T>() where T : class {
     lock (gate) { return objects.Values.OfType<T>().ToArray(); }
   }
@@ -512,8 +523,8 @@ internal static class pelvodexUnmanagedPINVOKE {
     public Dictionary<int, Viewpoint> Viewpoints = new Dictionary<int, Viewpoint>();
     public Dictionary<int, EffectInstance> Effects = new Dictionary<int, EffectInstance>();
     public int NextEffect = 0;
-    public int RenderCount;
-    public bool Rendering;
+    public int RenderCount, DeviceResets;
+    public bool Rendering, DeviceLost;
     public Vector3D LightDirection;
     public Color LightPower, AmbientSky, AmbientGround;
     public float[] SSAO;
@@ -598,9 +609,13 @@ internal static class pelvodexUnmanagedPINVOKE {
     Scene(s).View(index).Bloom = new[] { dispersion, magnification, threshold, additonalColorMax.R, additonalColorMax.G, additonalColorMax.B, additonalColorMax.A };
   }
 
-  public static void Scene3D_OnLostDevice(HandleRef s) { Scene(s); }
+  public static void Scene3D_OnLostDevice(HandleRef s) { Scene(s).DeviceLost = true; }
 
-  public static void Scene3D_OnResetDevice(HandleRef s) { Scene(s); }
+  public static void Scene3D_OnResetDevice(HandleRef s) {
+    Scene3DObject scene = Scene(s);
+    scene.DeviceLost = false;
+    scene.DeviceResets++;
+  }
 
   public static int Scene3D_PlayEffect(HandleRef s, HandleRef effect) {
     Get<EffectObject>(effect);
@@ -1029,7 +1044,8 @@ internal static class pelvodexUnmanagedPINVOKE {
     public Dictionary<int, EffectInstance> Playing = new Dictionary<int, EffectInstance>();
     public int NextHandle = 0;
     public float[] Projection, Camera;
-    public int UpdateCount, DrawCount;
+    public int UpdateCount, DrawCount, DeviceResets;
+    public bool DeviceLost;
   }
 
   internal class EffectObject {
@@ -1067,9 +1083,13 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static void EffectManager_Draw(HandleRef m) { Effects(m).DrawCount++; }
 
-  public static void EffectManager_OnLostDevice(HandleRef m) { Effects(m); }
+  public static void EffectManager_OnLostDevice(HandleRef m) { Effects(m).DeviceLost = true; }
 
-  public static void EffectManager_OnResetDevice(HandleRef m) { Effects(m); }
+  public static void EffectManager_OnResetDevice(HandleRef m) {
+    EffectManagerObject manager = Effects(m);
+    manager.DeviceLost = false;
+    manager.DeviceResets++;
+  }
 
   public static IntPtr Effect_Create(HandleRef manager, string path, IntPtr data, int size) {
     Effects(manager);

@@ -1,0 +1,50 @@
+using pelvodex;
+using Stand = pelvodex.swig.pelvodexUnmanagedPINVOKE;
+using Xunit;
+
+public class FrameLoopTests
+{
+	[Fact]
+	public void ExitEndsDoEventAfterThatFrame()
+	{
+		Assert.Contains("frames=3 updated=3 active=True", Engine.RunChild("exit"));
+	}
+
+	[Fact]
+	public void FinalizeCoreLeavesNoObjectAndASecondCallThrows()
+	{
+		string output = Engine.RunChild("finalize");
+		Assert.Contains("live=0", output);
+		Assert.Contains("second=threw", output);
+	}
+
+	[Fact]
+	public void InitializeWithAWinFormsControl()
+	{
+		Assert.Contains("size=300x200 active=True", Engine.RunChild("winforms"));
+	}
+
+	[Fact]
+	public void ResizeReachesTheScenesAsDeviceLostAndReset()
+	{
+		Engine.Start();
+		var scene2D = new Scene2D(true);
+		var scene3D = new Scene3D();
+		Core.AddScene(scene2D);
+		Core.AddScene(scene3D);
+		Engine.Frames(1);
+
+		Core.Resize(new Point2D(800, 600));
+		Assert.Equal(640, Core.DisplaySize.X);
+		Engine.Frames(1);
+
+		Assert.Equal(800, Core.DisplaySize.X);
+		Assert.Equal(600, Core.DisplaySize.Y);
+		Assert.Equal(1, Stand.LiveObjects<Stand.EffectManagerObject>()[0].DeviceResets);
+		Assert.Equal(1, Stand.LiveObjects<Stand.Scene3DObject>()[0].DeviceResets);
+		scene2D.BeVanished();
+		scene3D.BeVanished();
+		Core.Resize(new Point2D(640, 480));
+		Engine.Frames(3);
+	}
+}
