@@ -43,7 +43,7 @@ public class SceneTests
 		Core.AddScene(other);
 		Engine.Frames(1);
 		Assert.Contains(scene, Core.AllScenes);
-		int renderers = Stand.LiveObjects<Stand.SpriteRendererObject>().Length;
+		var renderer = pelvodex.swig.SpriteRenderer.getCPtr(scene.Renderer).Handle;
 
 		scene.BeVanished();
 		scene.BeVanished();
@@ -52,7 +52,7 @@ public class SceneTests
 
 		Assert.DoesNotContain(scene, Core.AllScenes);
 		Assert.Contains(other, Core.AllScenes);
-		Assert.Equal(renderers - 1, Stand.LiveObjects<Stand.SpriteRendererObject>().Length);
+		Assert.Null(Stand.ObjectAt(renderer));
 		Assert.Single(log, l => l == "s.Updated");
 		other.BeVanished();
 		Engine.Frames(1);

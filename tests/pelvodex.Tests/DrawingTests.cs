@@ -1,0 +1,132 @@
+using System;
+using System.Linq;
+using pelvodex;
+using Xunit;
+
+public class DrawingTests
+{
+	class DrawingScene : Scene2D
+	{
+		public Action<DrawingScene> Drawing;
+		public override void OnDraw() { if (Drawing != null) Drawing(this); }
+	}
+
+	class DrawingActor : Actor2D
+	{
+		public Action<DrawingActor> Drawing;
+		public override void OnDraw() { if (Drawing != null) Drawing(this); }
+	}
+
+	static void Rectangle(Scene2D scene, float x, float y)
+	{
+		scene.DrawRectangle(new Vector2D(x, y), Vector2D.Zero, CenterPosition.UpperLeft, 0, new Vector2D(1), new RectF(0, 0, 10, 10), null, Color.White, AlphaBlend.Blend, 0);
+	}
+
+	static void Rectangle(Actor2D actor, float x, float y)
+	{
+		actor.DrawRectangle(new Vector2D(x, y), Vector2D.Zero, CenterPosition.UpperLeft, 0, new Vector2D(1), new RectF(0, 0, 10, 10), null, Color.White, AlphaBlend.Blend, 0);
+	}
+
+	[Fact]
+	public void ARequestInsideTheViewpointReachesTheRendererAndOneOutsideIsCulled()
+	{
+		Engine.Start();
+		var scene = new DrawingScene { Drawing = s => { Rectangle(s, 100, 50); Rectangle(s, 2000, 50); } };
+		var actor = new DrawingActor { Position = new Vector2D(20, 30), Drawing = a => { Rectangle(a, 5, 5); Rectangle(a, -500, 5); } };
+		Core.AddScene(scene);
+		scene.AddActor(actor);
+		Engine.Frames(2);
+
+		var positions = Engine.Renderer(scene).Requests.Cast<SpriteRendererRectangleParamaterEx1>().Select(r => r.Position).ToArray();
+		Assert.Equal(new[] { new Vector2D(100, 50), new Vector2D(25, 35) }, positions);
+
+		scene.ViewpointForcus = new Vector2D(420, 240);
+		scene.IsShown = true;
+		actor.IsShown = false;
+		Engine.Frames(1);
+		Assert.Equal(new Vector2D(0, 50), Engine.Renderer(scene).Requests.Cast<SpriteRendererRectangleParamaterEx1>().Single().Position);
+		scene.BeVanished();
+	}
+
+	[Fact]
+	public void DrawPolygonsThrowsOnAShortArray()
+	{
+		Engine.Start();
+		bool once = true;
+		var scene = new DrawingScene { Drawing = s => { if (once) { once = false; s.DrawPolygons(new Polygon2DParamater[1], 2); } } };
+		var actor = new DrawingActor { Drawing = a => { if (!once) { once = true; a.DrawPolygons(new Polygon2DParamater[1], 2); } } };
+		Core.AddScene(scene);
+		Assert.ThrowsAny<Exception>(() => Engine.Frames(1));
+		scene.AddActor(actor);
+		Assert.ThrowsAny<Exception>(() => Engine.Frames(1));
+		scene.BeVanished();
+		Engine.Frames(1);
+	}
+
+	[Fact]
+	public void ShapesAndTheirTransforms()
+	{
+		var rect = Drawing.ShapeRectangle(new Vector2D(10, 20));
+		Assert.Equal(new[] { new Vector2D(-5, -10), new Vector2D(5, -10), new Vector2D(-5, 10), new Vector2D(5, 10) }, rect[0].GetDst());
+		Assert.Equal(new Vector2D(10, 20), rect[0].GetSrc()[3]);
+		Assert.Equal(new RectF(-5, -10, 10, 20), Drawing.GetBound(rect));
+
+		Assert.Equal(new RectF(0, 0, 10, 20), Drawing.GetBound(rect.SetCenter(CenterPosition.UpperLeft)));
+		Assert.Equal(new RectF(-1, -2, 10, 20), Drawing.GetBound(rect.SetCenter(CenterPosition.UpperLeft, new Vector2D(1, 2))));
+		Assert.Equal(new RectF(-10, -20, 20, 40), Drawing.GetBound(rect.Extend(2)));
+		Assert.Equal(new RectF(-2, -3, 4, 6), Drawing.GetBound(rect.ChangeSize(new Vector2D(4, 6))));
+		Assert.Equal(new Vector2D(5, -10), rect.TurnLR()[0].GetDst()[0]);
+		Assert.Equal(new Vector2D(-5, 10), rect.TurnUL()[0].GetDst()[0]);
+
+		var rotated = rect.Rotate(90)[0].GetDst()[1];
+		Assert.Equal(10, rotated.X, 4);
+		Assert.Equal(5, rotated.Y, 4);
+
+		var circle = Drawing.ShapeCircle(10, 4);
+		Assert.Equal(4, circle.Length);
+		Assert.Equal(10, circle[1].DstUL.Y, 4);
+		Assert.Equal(Vector2D.Zero, circle[1].DstLL);
+	}
+
+	[Fact]
+	public void CollisionsOfPointsCirclesAndRectangles()
+	{
+		var point = new Vector2D(3.7f, 4.2f);
+		Assert.True(point.IsHit(new Vector2D(3.1f, 4.9f)));
+		Assert.False(point.IsHit(new Vector2D(4.0f, 4.0f)));
+		Assert.True(point.IsHit(new Circle(0, 0, 5.6f)));
+		Assert.False(new Circle(0, 0, 5.5f).IsHit(point));
+		Assert.True(point.IsHit(new RectF(3.7f, 0, 1, 4.2f)));
+		Assert.False(new RectF(3.8f, 0, 1, 5).IsHit(point));
+
+		Assert.True(new Circle(0, 0, 1).IsHit(new Circle(3, 4, 4)));
+		Assert.False(new Circle(0, 0, 1).IsHit(new Circle(3, 4, 3.9f)));
+		Assert.Equal(ContainingState.Containing, new Circle(0, 0, 10).GetContainingState(new Circle(1, 1, 2)));
+		Assert.Equal(ContainingState.Contained, new Circle(1, 1, 2).GetContainingState(new Circle(0, 0, 10)));
+		Assert.Equal(ContainingState.NoContaining, new Circle(0, 0, 2).GetContainingState(new Circle(3, 0, 2)));
+		Assert.True(new Circle(5, 5, 5).IsContained(new RectF(0, 0, 10, 10)));
+		Assert.False(new Circle(5, 5, 5.1f).IsContained(new RectF(0, 0, 10, 10)));
+		Assert.Equal("(X, Y; R) = (1, 2; 3)", new Circle(1, 2, 3).ToString());
+	}
+
+	[Fact]
+	public void RectanglesVectorsAndColors()
+	{
+		var rect = new RectF(new Vector2D(10, 20), new Vector2D(4, 6));
+		Assert.Equal(new Vector2D(12, 23), rect.GetCenterPosition(CenterPosition.MiddleMiddle));
+		Assert.Equal(new Vector2D(10, 20), rect.GetCenterPosition(CenterPosition.UpperLeft));
+		Assert.Equal(new[] { new Vector2D(10, 20), new Vector2D(14, 20), new Vector2D(10, 26), new Vector2D(14, 26) }, rect.Vertexes);
+		Assert.Equal(14, rect.Right);
+		Assert.Equal(26, rect.Bottom);
+
+		var down = Vector2D.FromDegree(90, 2);
+		Assert.Equal(0, down.X, 4);
+		Assert.Equal(2, down.Y, 4);
+		var turned = new Vector2D(1, 0).GetRotatedVector(-90);
+		Assert.Equal(-1, turned.Y, 4);
+		Assert.Equal(new Vector2D(7, 0), (new Vector2D(1, 1) + new Vector2D(2, 0)) * 2 - new Vector2D(-1, 2));
+		Assert.Equal(new Color { R = 1, G = 1, B = 1, A = 1 }, Color.White);
+		Assert.Equal(1, Color.Black.A);
+		Assert.True(Color.Gray.R < Color.LightGray.R);
+	}
+}
