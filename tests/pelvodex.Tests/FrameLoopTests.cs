@@ -1,3 +1,4 @@
+using System.Linq;
 using pelvodex;
 using Stand = pelvodex.swig.pelvodexUnmanagedPINVOKE;
 using Xunit;
@@ -30,9 +31,12 @@ public class FrameLoopTests
 		Engine.Start();
 		var scene2D = new Scene2D(true);
 		var scene3D = new Scene3D();
+		var others = Stand.LiveObjects<Stand.Scene3DObject>();
 		Core.AddScene(scene2D);
 		Core.AddScene(scene3D);
 		Engine.Frames(1);
+		var native3D = Stand.LiveObjects<Stand.Scene3DObject>().Except(others).Single();
+		var effects = (Stand.EffectManagerObject)Stand.ObjectAt(pelvodex.swig.EffectManager.getCPtr(scene2D.EffectManager.Manager).Handle);
 
 		Core.Resize(new Point2D(800, 600));
 		Assert.Equal(640, Core.DisplaySize.X);
@@ -40,8 +44,9 @@ public class FrameLoopTests
 
 		Assert.Equal(800, Core.DisplaySize.X);
 		Assert.Equal(600, Core.DisplaySize.Y);
-		Assert.Equal(1, Stand.LiveObjects<Stand.EffectManagerObject>()[0].DeviceResets);
-		Assert.Equal(1, Stand.LiveObjects<Stand.Scene3DObject>()[0].DeviceResets);
+		Assert.Equal(1, effects.DeviceResets);
+		Assert.Equal(1, native3D.DeviceResets);
+		Assert.False(native3D.DeviceLost);
 		scene2D.BeVanished();
 		scene3D.BeVanished();
 		Core.Resize(new Point2D(640, 480));
