@@ -270,7 +270,7 @@ namespace pelvodex {
             if (data.Length > 1 && data[0] == 0xfe && data[1] == 0xff) {
                 encode = Encoding.BigEndianUnicode;
             }
-            var text = encode.GetString(data).Replace("\r", "");
+            var text = encode.GetString(data).TrimStart('\uFEFF').Replace("\r", "");
             return text.Split('\n');
         }
 

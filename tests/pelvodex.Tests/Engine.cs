@@ -35,7 +35,7 @@ static class Engine
 
 	public static string TempDir()
 	{
-		var dir = Path.Combine(Path.GetTempPath(), "pelvodex.Tests", Guid.NewGuid().ToString("N"));
+		var dir = Path.Combine(Path.GetTempPath(), "pelvodex-tests", Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(dir);
 		return dir;
 	}
