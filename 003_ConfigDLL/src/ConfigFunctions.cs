@@ -92,7 +92,7 @@ namespace ConfigDLL {
 			data.TechGraze = PerseKeycon(keyconElement, "TechGraze", data.TechGraze);
 			data.TechCast = PerseKeycon(keyconElement, "TechCast", data.TechCast);
 			data.TechQuickFire = PerseKeycon(keyconElement, "TechQuickFire", data.TechQuickFire);
-			data.TechFortification = PerseKeycon(keyconElement, "TechFortification", data.TechQuickFire);
+			data.TechFortification = PerseKeycon(keyconElement, "TechFortification", data.TechFortification);
 			data.TechWarehouse = PerseKeycon(keyconElement, "TechWarehouse", data.TechWarehouse);
 			data.TechDeadlyBomb = PerseKeycon(keyconElement, "TechDeadlyBomb", data.TechDeadlyBomb);
 			data.SpellAttack = PerseKeycon(keyconElement, "SpellAttack");
