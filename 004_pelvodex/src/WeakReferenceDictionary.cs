@@ -11,9 +11,12 @@ namespace pelvodex
 	{
 		Dictionary<TKey, WeakReference> items = new Dictionary<TKey, WeakReference>();
 
+		/// <summary>
+		/// 生きている値の数
+		/// </summary>
 		public int Count
 		{
-			get { return items.Count; }
+			get { return items.Values.Count(r => r.IsAlive); }
 		}
 
 		public void Add(TKey key, TValue value)

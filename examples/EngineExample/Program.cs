@@ -25,7 +25,7 @@ namespace EngineExample
 
 			var sprite = new Actor2DSprite { Texture = texture, Position = new Vector2D(100, 100) };
 			scene.AddActor(sprite);
-			sprite.AddMover(Actor2DMover.EasePositionTo(new Vector2D(500, 300), EasingStart.Normal, EasingEnd.Normal), 0, 60);
+			sprite.AddMover(Actor2DMover.EasePositionTo(new Vector2D(500, 300), EasingStart.Late, EasingEnd.Over), 0, 60);
 
 			int frame = 0;
 			while (Core.DoEvent())

@@ -40,6 +40,16 @@ public class DrawingTests
 		var positions = Engine.Renderer(scene).Requests.Cast<SpriteRendererRectangleParamaterEx1>().Select(r => r.Position).ToArray();
 		Assert.Equal(new[] { new Vector2D(100, 50), new Vector2D(25, 35) }, positions);
 
+		var texture = GraphicsManager.CreateTexture(new Point2D(8, 8));
+		scene.Drawing = s => s.DrawCircle(new Circle(100, 100, 10), texture, 6, 0);
+		Engine.Frames(1);
+		var circle = Engine.Renderer(scene).Requests.OfType<Polygon2DParamater>().ToArray();
+		Assert.Equal(6, circle.Length);
+		Assert.Equal(110, circle[0].DstUL.X, 3);
+		Assert.Equal(new Vector2D(100, 100), circle[0].DstLL);
+		Assert.Equal(new Vector2D(4, 4), circle[0].SrcLL);
+
+		scene.Drawing = s => { Rectangle(s, 100, 50); Rectangle(s, 2000, 50); };
 		scene.ViewpointForcus = new Vector2D(420, 240);
 		scene.IsShown = true;
 		actor.IsShown = false;

@@ -47,6 +47,11 @@ public class FrameLoopTests
 		Assert.Equal(1, effects.DeviceResets);
 		Assert.Equal(1, native3D.DeviceResets);
 		Assert.False(native3D.DeviceLost);
+
+		bool fullScreen = Core.IsFullScreenMode;
+		Core.ChangeScreenMode();
+		Assert.NotEqual(fullScreen, Core.IsFullScreenMode);
+		Assert.Equal(2, effects.DeviceResets);
 		scene2D.BeVanished();
 		scene3D.BeVanished();
 		Core.Resize(new Point2D(640, 480));
