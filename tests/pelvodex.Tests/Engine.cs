@@ -40,6 +40,20 @@ static class Engine
 		return dir;
 	}
 
+	/// <summary>
+	/// A new folder as the only root, holding the named files (a few bytes each).
+	/// </summary>
+	public static string Files(params string[] names)
+	{
+		string dir = TempDir();
+		foreach (var name in names)
+		{
+			File.WriteAllBytes(Path.Combine(dir, name), new byte[] { 1, 2, 3, 4 });
+		}
+		FileManager.SetRootDirectories(dir);
+		return dir;
+	}
+
 	public static Stand.SpriteRendererObject Renderer(Scene2D scene)
 	{
 		return (Stand.SpriteRendererObject)Stand.ObjectAt(pelvodex.swig.SpriteRenderer.getCPtr(scene.Renderer).Handle);

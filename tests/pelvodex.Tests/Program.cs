@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using pelvodex;
 using Stand = pelvodex.swig.pelvodexUnmanagedPINVOKE;
 
@@ -45,12 +44,7 @@ static class Program
 
 	static void FinalizeCore()
 	{
-		string dir = Engine.TempDir();
-		foreach (var name in new[] { "a.font", "a.model", "a.wav", "a.ogg", "a.efk" })
-		{
-			File.WriteAllBytes(Path.Combine(dir, name), new byte[] { 1, 2, 3, 4 });
-		}
-		FileManager.SetRootDirectories(dir);
+		Engine.Files("a.font", "a.model", "a.wav", "a.ogg", "a.efk");
 		Core.Initialize("finalize", new Point2D(320, 240), false);
 
 		var scene = new Scene2D(true);

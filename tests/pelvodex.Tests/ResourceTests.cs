@@ -5,14 +5,6 @@ using Xunit;
 
 public class ResourceTests
 {
-	static string dir = Engine.TempDir();
-
-	static void UseFiles()
-	{
-		Engine.Start();
-		FileManager.SetRootDirectories(dir);
-	}
-
 	static uint Pixel(TextureLockInfo info, int x, int y)
 	{
 		unsafe { return *(uint*)((byte*)info.Pixels + info.Pitch * y + 4 * x); }
@@ -21,7 +13,8 @@ public class ResourceTests
 	[Fact]
 	public void ATextureFromAFileIsCachedByPathAndAMissingFileGivesNull()
 	{
-		UseFiles();
+		Engine.Start();
+		string dir = Engine.Files();
 		using (var bitmap = new System.Drawing.Bitmap(3, 2))
 		{
 			bitmap.Save(Path.Combine(dir, "blank.png"), System.Drawing.Imaging.ImageFormat.Png);
@@ -38,7 +31,7 @@ public class ResourceTests
 	[Fact]
 	public void LockedPixelsAreFilledChangedAndCopied()
 	{
-		UseFiles();
+		Engine.Start();
 		var texture = GraphicsManager.CreateTexture(new Point2D(4, 3));
 		var info = new TextureLockInfo();
 		Assert.True(texture.Lock(ref info));
@@ -68,9 +61,8 @@ public class ResourceTests
 	[Fact]
 	public void FontsAndModelsAreCreatedFromFilesAndCachedByPath()
 	{
-		UseFiles();
-		File.WriteAllBytes(Path.Combine(dir, "f.font"), new byte[] { 1 });
-		File.WriteAllBytes(Path.Combine(dir, "m.model"), new byte[] { 1 });
+		Engine.Start();
+		Engine.Files("f.font", "m.model");
 
 		var font = GraphicsManager.CreateFont("f.font");
 		Assert.Same(font, GraphicsManager.CreateFont("f.font"));
@@ -84,8 +76,8 @@ public class ResourceTests
 	[Fact]
 	public void StaticSoundTakesAFreeLayerAndGetsAStoppedOneBack()
 	{
-		UseFiles();
-		File.WriteAllBytes(Path.Combine(dir, "se.wav"), new byte[] { 1, 2 });
+		Engine.Start();
+		Engine.Files("se.wav");
 		var sound = SoundManager.CreateStaticSound("se.wav", 2, 1);
 		Assert.Same(sound, SoundManager.CreateStaticSound("se.wav", 2, 1));
 
@@ -111,8 +103,8 @@ public class ResourceTests
 	[Fact]
 	public void StreamSoundVolumeFollowsTheMasterVolumes()
 	{
-		UseFiles();
-		File.WriteAllBytes(Path.Combine(dir, "bgm.ogg"), new byte[] { 1, 2 });
+		Engine.Start();
+		Engine.Files("bgm.ogg");
 		var sound = SoundManager.CreateStreamSound("bgm.ogg", 0.5f);
 		var native = Stand.LiveObjects<Stand.StreamSoundObject>()[0];
 		Assert.Equal(50f, native.Volume);

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using pelvodex;
 using Stand = pelvodex.swig.pelvodexUnmanagedPINVOKE;
@@ -6,20 +5,11 @@ using Xunit;
 
 public class ThreeDTests
 {
-	static string dir = Engine.TempDir();
-
-	static void UseFiles()
-	{
-		Engine.Start();
-		File.WriteAllBytes(Path.Combine(dir, "m.model"), new byte[] { 1 });
-		File.WriteAllBytes(Path.Combine(dir, "e.efk"), new byte[] { 1 });
-		FileManager.SetRootDirectories(dir);
-	}
-
 	[Fact]
 	public void AScene3DPlacesItsModelsAndSetsItsCameraEachFrame()
 	{
-		UseFiles();
+		Engine.Start();
+		Engine.Files("m.model");
 		var scene = new Scene3D();
 		Core.AddScene(scene);
 		var modelObject = GraphicsManager.CreateModelObject3D(GraphicsManager.CreateModel3D("m.model"));
@@ -106,7 +96,8 @@ public class ThreeDTests
 	[Fact]
 	public void AnEffectFromAFileIsPlayedByTheScenesEffectManager()
 	{
-		UseFiles();
+		Engine.Start();
+		Engine.Files("e.efk");
 		var scene = new Scene2D(true);
 		Core.AddScene(scene);
 		var effect = scene.EffectManager.CreateEffect("e.efk");
