@@ -303,7 +303,7 @@ namespace pelvodex
             centerOffset = centerOffset ?? Vector2D.Zero;
             scale = scale ?? new Vector2D(1, 1);
             var source = src ?? new RectF(Vector2D.Zero, MathHelper.AsVector2D(texture.Size));
-            var center = source.GetCenterPosition(centerPosition) + centerOffset.Value;
+            var center = source.GetCenterPosition(centerPosition) - source.Position + centerOffset.Value;
             colors = colors ?? Enumerable.Repeat(Color.White, 4).ToArray();
             drawingPriority = drawingPriority ?? DrawingPriority;
 
@@ -323,7 +323,7 @@ namespace pelvodex
             var destPoses = sourcePos.Select(p => p - center)
                                         .Select(p => new Vector2D(p.X * scale.Value.X, p.Y * scale.Value.Y))
                                         .Select(p => p.GetRotatedVector(angle))
-                                        .Select(p =>p + Position)
+                                        .Select(p =>p + position + Position)
                                         .ToArray();// original point is left up in local
 
 

@@ -171,7 +171,6 @@ namespace pelvodex
             if (InternalCore == null) return false;
 
             Initialize(displaySize.X, displaySize.Y);
-            IsInitialized = true;
 
             return true;
         }
@@ -211,6 +210,7 @@ namespace pelvodex
         static void Initialize(int width, int height)
         {
             IsRendering = true;
+            IsInitialized = true;
             DisplaySize = new Point2D(width, height);
             GraphicsManager = InternalCore.GetGraphicsManager();
 

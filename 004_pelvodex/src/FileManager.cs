@@ -418,7 +418,7 @@ namespace pelvodex {
                     }
                 }
                 else {
-                    if (Directory.Exists(path)) result.AddRange(DirectoryEx.EnumerateFiles(path, searchPattern, searchOption));
+                    if (Directory.Exists(uriAndKey.URI.LocalPath)) result.AddRange(DirectoryEx.EnumerateFiles(uriAndKey.URI.LocalPath, searchPattern, searchOption));
                 }
             }
             return result;

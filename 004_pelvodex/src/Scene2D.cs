@@ -351,7 +351,7 @@ namespace pelvodex
 			scale = scale ?? new Vector2D(1f);
 
 			RectF source = src ?? new RectF(Vector2D.Zero, texture.Size.AsVector2D());
-			Vector2D center = source.GetCenterPosition(centerPosition) + centerOffset.Value;
+			Vector2D center = source.GetCenterPosition(centerPosition) - source.Position + centerOffset.Value;
 
 			colors = colors ?? Enumerable.Repeat(Color.White, 4).ToArray();
 			p.ColorUL = colors[0];
@@ -369,7 +369,7 @@ namespace pelvodex
 			var v = new Vector2D[] { Vector2D.Zero, new Vector2D(source.Width, 0f), new Vector2D(0f, source.Height), source.Size };
 
 			var srcv = v.Select(x => source.Position + x).ToArray();
-			var dstv = v.Select(x => x - center).Select(x => new Vector2D(x.X * scale.Value.X, x.Y * scale.Value.Y)).Select(x => x.GetRotatedVector(angle)).ToArray();
+			var dstv = v.Select(x => x - center).Select(x => new Vector2D(x.X * scale.Value.X, x.Y * scale.Value.Y)).Select(x => x.GetRotatedVector(angle) + position).ToArray();
 
 			p.DstUL = dstv[0];
 			p.DstUR = dstv[1];

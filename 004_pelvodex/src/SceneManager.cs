@@ -258,21 +258,21 @@ namespace pelvodex
 
 				public bool MoveNext()
 				{
-					if (priority == 255)
+					if (priority == 256)
 						return false;
 					while (!enumerator.MoveNext())
 					{
 						priority++;
-						if (priority < 255)
+						if (priority < 256)
 						{
 							enumerator = SceneManager.scenes[priority].GetEnumerator();
 						}
-						else if (priority == 255)
+						else if (priority == 256)
 						{
 							return false;
 						}
 					}
-					return priority < 255;
+					return priority < 256;
 				}
 
 				public void Reset()

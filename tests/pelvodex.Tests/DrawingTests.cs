@@ -55,6 +55,18 @@ public class DrawingTests
 		actor.IsShown = false;
 		Engine.Frames(1);
 		Assert.Equal(new Vector2D(0, 50), Engine.Renderer(scene).Requests.Cast<SpriteRendererRectangleParamaterEx1>().Single().Position);
+
+		// Rectangle polygons take the given position, and a sprite's atlas frame is centred on it.
+		scene.Drawing = s => s.DrawRectPolygon(new Vector2D(400, 250), texture, 0, src: new RectF(0, 0, 4, 4));
+		actor.Drawing = a => a.DrawRectPolygon(new Vector2D(10, 0), texture, src: new RectF(0, 0, 4, 4));
+		actor.IsShown = true;
+		scene.AddActor(new Actor2DSprite { Texture = texture, Src = new RectF(8, 4, 16, 8), Position = new Vector2D(50, 50), Scale = new Vector2D(2, 1), TurnLR = true });
+		Engine.Frames(1);
+		var corners = Engine.Renderer(scene).Requests.OfType<Polygon2DParamater>().Select(p => new[] { p.DstUL, p.DstUR, p.DstLL, p.DstLR });
+		Assert.Equal(new[] {
+			new[] { new Vector2D(398, 248), new Vector2D(402, 248), new Vector2D(398, 252), new Vector2D(402, 252) },
+			new[] { new Vector2D(28, 28), new Vector2D(32, 28), new Vector2D(28, 32), new Vector2D(32, 32) },
+			new[] { new Vector2D(66, 46), new Vector2D(34, 46), new Vector2D(66, 54), new Vector2D(34, 54) } }, corners);
 		scene.BeVanished();
 	}
 

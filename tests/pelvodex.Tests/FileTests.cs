@@ -59,6 +59,7 @@ public class FileTests
 
 		Assert.True(FileManager.Exists("sub/second.txt"));
 		Assert.Equal("2", Text("sub/second.txt"));
+		Assert.Equal(new[] { Path.Combine(second, "sub", "second.txt") }, FileManager.EnumerateFiles("sub"));
 		Assert.Equal("one", Text("both.txt"));
 		Assert.Equal("two", Text(Path.Combine(second, "both.txt")));
 		Assert.False(FileManager.Exists("none.txt"));

@@ -8,7 +8,7 @@ public class FrameLoopTests
 	[Fact]
 	public void ExitEndsDoEventAfterThatFrame()
 	{
-		Assert.Contains("frames=3 updated=3 active=True", Engine.RunChild("exit"));
+		Assert.Contains("frames=3 updated=3 active=True initialized=True", Engine.RunChild("exit"));
 	}
 
 	[Fact]
@@ -22,7 +22,7 @@ public class FrameLoopTests
 	[Fact]
 	public void InitializeWithAWinFormsControl()
 	{
-		Assert.Contains("size=300x200 active=True", Engine.RunChild("winforms"));
+		Assert.Contains("size=300x200 active=True initialized=True", Engine.RunChild("winforms"));
 	}
 
 	[Fact]

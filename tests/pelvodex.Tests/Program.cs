@@ -39,7 +39,7 @@ static class Program
 			Core.Update();
 			frames++;
 		}
-		Console.WriteLine("frames={0} updated={1} active={2}", frames, scene.Updated, Core.IsWindowActive);
+		Console.WriteLine("frames={0} updated={1} active={2} initialized={3}", frames, scene.Updated, Core.IsWindowActive, Core.IsInitialized);
 	}
 
 	static void FinalizeCore()
@@ -85,6 +85,6 @@ static class Program
 		Core.Initialize(form);
 		Core.DoEvent();
 		Core.Update();
-		Console.WriteLine("size={0}x{1} active={2}", Core.DisplaySize.X, Core.DisplaySize.Y, Core.IsWindowActive);
+		Console.WriteLine("size={0}x{1} active={2} initialized={3}", Core.DisplaySize.X, Core.DisplaySize.Y, Core.IsWindowActive, Core.IsInitialized);
 	}
 }

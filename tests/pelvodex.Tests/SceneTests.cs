@@ -22,13 +22,17 @@ public class SceneTests
 		var log = new List<string>();
 		var late = new RecordingScene { Log = log, Name = "late", Priority = 5 };
 		var early = new RecordingScene { Log = log, Name = "early", Priority = 1 };
+		var top = new RecordingScene { Log = log, Name = "top", Priority = 255 };
+		Core.AddScene(top);
 		Core.AddScene(late);
 		Core.AddScene(early);
 		Engine.Frames(1);
 
-		Assert.Equal(new[] { "early.Updated", "late.Updated" }, log);
+		Assert.Equal(new[] { "early.Updated", "late.Updated", "top.Updated" }, log);
+		Assert.Equal(new[] { early, late, top }, Core.AllScenes.OfType<RecordingScene>());
 		late.BeVanished();
 		early.BeVanished();
+		top.BeVanished();
 		Engine.Frames(1);
 	}
 
