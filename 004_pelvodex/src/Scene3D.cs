@@ -100,6 +100,26 @@ namespace pelvodex
 			native.RemoveObject(o.SwigObject);
 		}
 
+		public void AddObject(TerrainObject3D o)
+		{
+			native.AddObject(o.SwigObject);
+		}
+
+		public void RemoveObject(TerrainObject3D o)
+		{
+			native.RemoveObject(o.SwigObject);
+		}
+
+		public void AddObject(ShallowFogObject3D o)
+		{
+			native.AddObject(o.SwigObject);
+		}
+
+		public void RemoveObject(ShallowFogObject3D o)
+		{
+			native.RemoveObject(o.SwigObject);
+		}
+
 		/// <summary>
 		/// ネイティブのシーンを解放待ちに回します。
 		/// </summary>
@@ -121,7 +141,12 @@ namespace pelvodex
 
 		internal override void InternalFrameBegin()
 		{
-			while (newActors.Count > 0) { actors.Add(newActors.Dequeue()); }
+			//優先度の順に、同じ優先度では追加した順に並べる
+			while (newActors.Count > 0)
+			{
+				Actor3D actor = newActors.Dequeue();
+				actors.Insert(actors.FindLastIndex(a => a.Priority <= actor.Priority) + 1, actor);
+			}
 			actors.RemoveAll(a => !a.IsAlive);
 		}
 

@@ -16,10 +16,18 @@ public class ThreeDTests
 		var model = new Actor3DModel { Object = modelObject, Position = new Vector3D { X = 1, Y = 2, Z = 3 } };
 		var viewport = new RectI(0, 0, 320, 240);
 		var camera = new Actor3DCamera { Index = 1, Position = new Vector3D { Z = -10 }, Up = new Vector3D { Y = 1 }, Viewpoint = viewport };
+		var order = new System.Collections.Generic.List<byte>();
+		var late = new Actor3D { Priority = 5 };
+		var early = new Actor3D();
+		late.Update += a => order.Add(a.Priority);
+		early.Update += a => order.Add(a.Priority);
+		scene.AddActor(late);
 		scene.AddActor(model);
 		scene.AddActor(camera);
+		scene.AddActor(early);
 		camera.SetPerspectiveProjection(1, 4 / 3f, 1, 100);
 		Engine.Frames(2);
+		Assert.Equal(new byte[] { 0, 5, 0, 5 }, order);
 
 		var handle = pelvodex.swig.ModelObject3D.getCPtr(modelObject.SwigObject).Handle;
 		var native = Stand.LiveObjects<Stand.Scene3DObject>().Single(s => s.Objects.Contains(handle));
@@ -31,6 +39,15 @@ public class ThreeDTests
 		Assert.Equal(viewport, view.Viewport);
 		Assert.Equal(new[] { 1, 4 / 3f, 1, 100 }, view.Projection);
 		Assert.Equal(2, model.Time);
+
+		var terrain = GraphicsManager.CreateTerrainObject3D();
+		var fog = GraphicsManager.CreateShallowFogObject3D();
+		scene.AddObject(terrain);
+		scene.AddObject(fog);
+		var placed = new[] { pelvodex.swig.TerrainObject3D.getCPtr(terrain.SwigObject).Handle, pelvodex.swig.ShallowFogObject3D.getCPtr(fog.SwigObject).Handle };
+		Assert.Equal(placed, native.Objects.Skip(1));
+		scene.RemoveObject(terrain);
+		scene.RemoveObject(fog);
 
 		model.Position.X = 7;
 		model.Object = null;
