@@ -4,7 +4,8 @@
  * this managed class takes the place of pelvodexUnmanagedPINVOKE and is compiled into pelvodex.
  *
  * It keeps the state the engine stores and hands it back, and computes what its input gives:
- * texture sizes from PNG/BMP headers, lockable pixel buffers, terrain grids, sound layer states.
+ * textures decoded from image data, lockable pixel buffers, terrain grids, sound layer states that
+ * end when a sound played without loop has run its length.
  * It opens no window, draws nothing and plays nothing: draw requests are queued until ResetCache.
  * No input device is attached, so keys and buttons read as up and the IME has no composition,
  * unless a test sets that state through Devices or the live objects (InternalsVisibleTo).
@@ -283,25 +284,28 @@ internal static class pelvodexUnmanagedPINVOKE {
   }
 
   /// <summary>
-  /// Reads the size from a PNG or BMP header; false for anything else.
+  /// Decodes an image with System.Drawing into a texture of 32-bit ARGB pixels; no texture for
+  /// data that is no image.
   /// </summary>
-  static bool ReadImageSize(byte[] b, out int width, out int height) {
-    width = height = 0;
-    if (b.Length >= 24 && b[0] == 0x89 && b[1] == 'P' && b[2] == 'N' && b[3] == 'G') {
-      width = (b[16] << 24) | (b[17] << 16) | (b[18] << 8) | b[19];
-      height = (b[20] << 24) | (b[21] << 16) | (b[22] << 8) | b[23];
-    } else if (b.Length >= 26 && b[0] == 'B' && b[1] == 'M') {
-      width = BitConverter.ToInt32(b, 18);
-      height = Math.Abs(BitConverter.ToInt32(b, 22));
-    }
-    return width > 0 && height > 0;
-  }
-
   static IntPtr CreateTextureFromImage(HandleRef manager, IntPtr data, int size) {
     Get<GraphicsManagerObject>(manager);
-    int w, h;
-    if (!ReadImageSize(Bytes(data, size), out w, out h)) return IntPtr.Zero;
-    return Add(new TextureObject(w, h));
+    TextureObject texture;
+    try {
+      using (var bitmap = new System.Drawing.Bitmap(new System.IO.MemoryStream(Bytes(data, size)))) {
+        texture = new TextureObject(bitmap.Width, bitmap.Height);
+        var bits = bitmap.LockBits(new System.Drawing.Rectangle(0, 0, bitmap.Width, bitmap.Height),
+          System.Drawing.Imaging.ImageLockMode.ReadOnly, System.Drawing.Imaging.PixelFormat.Format32bppArgb);
+        byte[] row = new byte[bitmap.Width * 4];
+        for (int y = 0; y < bitmap.Height; y++) {
+          Marshal.Copy(bits.Scan0 + y * bits.Stride, row, 0, row.Length);
+          Marshal.Copy(row, 0, texture.Pixels + y * row.Length, row.Length);
+        }
+        bitmap.UnlockBits(bits);
+      }
+    } catch (ArgumentException) {
+      return IntPtr.Zero;
+    }
+    return Add(texture);
   }
 
   public static IntPtr Texture_Create__SWIG_0(HandleRef manager, string filename, IntPtr data, int size) {
@@ -1107,13 +1111,31 @@ internal static class pelvodexUnmanagedPINVOKE {
     public bool[] Playing;
     public bool[] Looping;
     public float[] Volumes;
+    public double Length;
+    public DateTime[] Ends;
+  }
+
+  /// <summary>
+  /// The length in seconds of a RIFF WAVE file: its data chunk's size over the format's byte
+  /// rate; zero for data whose length can't be read.
+  /// </summary>
+  static double SoundLength(byte[] b) {
+    if (b.Length < 12 || System.Text.Encoding.ASCII.GetString(b, 0, 4) != "RIFF" || System.Text.Encoding.ASCII.GetString(b, 8, 4) != "WAVE") return 0;
+    double byteRate = 0, dataSize = 0;
+    for (long i = 12; i + 8 <= b.Length; i += 8 + (long)BitConverter.ToUInt32(b, (int)i + 4)) {
+      string id = System.Text.Encoding.ASCII.GetString(b, (int)i, 4);
+      if (id == "fmt " && i + 20 <= b.Length) byteRate = BitConverter.ToUInt32(b, (int)i + 16);
+      if (id == "data") dataSize = BitConverter.ToUInt32(b, (int)i + 4);
+    }
+    return byteRate > 0 ? dataSize / byteRate : 0;
   }
 
   public static IntPtr StaticSound_Create(HandleRef core, string filename, IntPtr data, int size, int layerCount, bool is3DSound) {
     Get<CoreObject>(core);
     if (data == IntPtr.Zero || size <= 0 || layerCount <= 0) return IntPtr.Zero;
     return Add(new StaticSoundObject {
-      Name = filename, Playing = new bool[layerCount], Looping = new bool[layerCount], Volumes = new float[layerCount] });
+      Name = filename, Playing = new bool[layerCount], Looping = new bool[layerCount], Volumes = new float[layerCount],
+      Length = SoundLength(Bytes(data, size)), Ends = new DateTime[layerCount] });
   }
 
   public static void StaticSound_Destroy(HandleRef s) { Remove(s); }
@@ -1124,13 +1146,18 @@ internal static class pelvodexUnmanagedPINVOKE {
     StaticSoundObject sound = Static(s);
     sound.Playing[layer] = true;
     sound.Looping[layer] = isLoop;
+    sound.Ends[layer] = DateTime.UtcNow.AddSeconds(sound.Length);
   }
 
   public static void StaticSound_Stop(HandleRef s, int layer) { Static(s).Playing[layer] = false; }
 
   public static void StaticSound_Pause(HandleRef s, int layer) { Static(s).Playing[layer] = false; }
 
-  public static bool StaticSound_IsPlay(HandleRef s, int layer) { return Static(s).Playing[layer]; }
+  public static bool StaticSound_IsPlay(HandleRef s, int layer) {
+    StaticSoundObject sound = Static(s);
+    if (!sound.Looping[layer] && DateTime.UtcNow >= sound.Ends[layer]) sound.Playing[layer] = false;
+    return sound.Playing[layer];
+  }
 
   public static void StaticSound_SetVolume(HandleRef s, int layer, float fVolume) { Static(s).Volumes[layer] = fVolume; }
 
@@ -1140,12 +1167,14 @@ internal static class pelvodexUnmanagedPINVOKE {
     public int LoopCount;
     public float Volume = 100;
     public float LoopStart, LoopEnd;
+    public double Length;
+    public DateTime End;
   }
 
   public static IntPtr StreamSound_Create(HandleRef core, string filename, IntPtr data, int size, string pluginName) {
     Get<CoreObject>(core);
     if (data == IntPtr.Zero || size <= 0) return IntPtr.Zero;
-    return Add(new StreamSoundObject { Name = filename, Plugin = pluginName });
+    return Add(new StreamSoundObject { Name = filename, Plugin = pluginName, Length = SoundLength(Bytes(data, size)) });
   }
 
   public static void StreamSound_Destroy(HandleRef s) { Remove(s); }
@@ -1156,13 +1185,19 @@ internal static class pelvodexUnmanagedPINVOKE {
     StreamSoundObject sound = Stream(s);
     sound.Playing = true;
     sound.LoopCount = loopCount;
+    // -1 loops forever; otherwise the sound plays once and then loops loopCount times.
+    sound.End = DateTime.UtcNow.AddSeconds(sound.Length * (loopCount + 1));
   }
 
   public static void StreamSound_Stop(HandleRef s) { Stream(s).Playing = false; }
 
   public static void StreamSound_Pause(HandleRef s) { Stream(s).Playing = false; }
 
-  public static bool StreamSound_IsPlay(HandleRef s) { return Stream(s).Playing; }
+  public static bool StreamSound_IsPlay(HandleRef s) {
+    StreamSoundObject sound = Stream(s);
+    if (sound.LoopCount != -1 && DateTime.UtcNow >= sound.End) sound.Playing = false;
+    return sound.Playing;
+  }
 
   public static void StreamSound_SetVolume(HandleRef s, float fVolume) { Stream(s).Volume = fVolume; }
 

@@ -17,13 +17,22 @@ public class ResourceTests
 		string dir = Engine.Files();
 		using (var bitmap = new System.Drawing.Bitmap(3, 2))
 		{
-			bitmap.Save(Path.Combine(dir, "blank.png"), System.Drawing.Imaging.ImageFormat.Png);
+			bitmap.SetPixel(2, 1, System.Drawing.Color.FromArgb(unchecked((int)0xFF102030)));
+			bitmap.Save(Path.Combine(dir, "image.png"), System.Drawing.Imaging.ImageFormat.Png);
 		}
+		File.WriteAllBytes(Path.Combine(dir, "junk.png"), new byte[] { 1, 2, 3, 4 });
 
-		var texture = GraphicsManager.CreateTexture("blank.png");
+		var texture = GraphicsManager.CreateTexture("image.png");
 		Assert.Equal(new Point2D(3, 2), texture.Size);
-		Assert.Same(texture, GraphicsManager.CreateTexture("blank.png"));
-		Assert.NotSame(texture, GraphicsManager.CreateEditableTexture("blank.png"));
+		Assert.Same(texture, GraphicsManager.CreateTexture("image.png"));
+		var editable = GraphicsManager.CreateEditableTexture("image.png");
+		Assert.NotSame(texture, editable);
+		var info = new TextureLockInfo();
+		Assert.True(editable.Lock(ref info));
+		Assert.Equal(0xFF102030u, Pixel(info, 2, 1));
+		Assert.Equal(0u, Pixel(info, 0, 0));
+		editable.Unlock();
+		Assert.Null(GraphicsManager.CreateTexture("junk.png"));
 		Assert.Null(GraphicsManager.CreateTexture("missing.png"));
 		Assert.Null(GraphicsManager.CreateEditableTexture("missing.png"));
 	}
@@ -77,7 +86,7 @@ public class ResourceTests
 	public void StaticSoundTakesAFreeLayerAndGetsAStoppedOneBack()
 	{
 		Engine.Start();
-		Engine.Files("se.wav");
+		string dir = Engine.Files("se.wav");
 		var sound = SoundManager.CreateStaticSound("se.wav", 2, 1);
 		Assert.Same(sound, SoundManager.CreateStaticSound("se.wav", 2, 1));
 
@@ -98,6 +107,22 @@ public class ResourceTests
 		Assert.Equal(-1, sound.Play(false));
 		SoundManager.OutputStatic = true;
 		Assert.Null(SoundManager.CreateStaticSound("missing.wav", 2, 1));
+
+		// A half-second wave (8000 bytes a second) played once gives its layer back after its length.
+		var wave = new System.Collections.Generic.List<byte>();
+		wave.AddRange(System.Text.Encoding.ASCII.GetBytes("RIFF\0\0\0\0WAVEfmt "));
+		foreach (int field in new[] { 16, 0x10001, 8000, 8000, 0x80001 }) wave.AddRange(System.BitConverter.GetBytes(field));
+		wave.AddRange(System.Text.Encoding.ASCII.GetBytes("data"));
+		wave.AddRange(System.BitConverter.GetBytes(4000));
+		wave.AddRange(new byte[4000]);
+		File.WriteAllBytes(Path.Combine(dir, "half.wav"), wave.ToArray());
+		var once = SoundManager.CreateStaticSound("half.wav", 1, 1);
+		Assert.NotEqual(-1, once.Play(false));
+		Engine.Frames(100);
+		Assert.Equal(-1, once.Play(false));
+		System.Threading.Thread.Sleep(500);
+		Engine.Frames(100);
+		Assert.NotEqual(-1, once.Play(false));
 	}
 
 	[Fact]
