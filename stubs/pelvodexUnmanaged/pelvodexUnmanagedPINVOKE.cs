@@ -9,7 +9,8 @@
  * It opens no window, draws nothing and plays nothing: draw requests are queued until ResetCache.
  * No input device is attached, so keys and buttons read as up and the IME has no composition,
  * unless a test sets that state through Devices or the live objects (InternalsVisibleTo).
- * Every Create returns a fresh non-zero handle that its Destroy frees.
+ * Every Create the engine reaches returns a fresh non-zero handle that its Destroy frees; entries
+ * that no managed code reaches keep their signatures and return the default.
  */
 namespace pelvodex.swig {
 
@@ -26,8 +27,6 @@ internal static class pelvodexUnmanagedPINVOKE {
     [ThreadStatic] static Exception pending;
 
     public static bool Pending { get { return pending != null; } }
-
-    public static void Set(Exception e) { pending = e; }
 
     public static Exception Retrieve() {
       Exception e = pending;
@@ -118,7 +117,6 @@ internal static class pelvodexUnmanagedPINVOKE {
   /// </summary>
   internal static class Devices {
     public static bool[] Keys = new bool[256];
-    public static Queue<int> KeyBuffer = new Queue<int>();
     public static int MouseX, MouseY;
     /// <summary>Left, right, wheel.</summary>
     public static bool[] MouseButtons = new bool[3];
@@ -156,7 +154,7 @@ internal static class pelvodexUnmanagedPINVOKE {
     CoreObject core = new CoreObject { Window = window, FullScreen = isFullScreen, Width = width, Height = height };
     core.Graphics = Add(new GraphicsManagerObject());
     IntPtr h = Add(core);
-    try { SetForegroundWindow(window); } catch (DllNotFoundException) { } catch (EntryPointNotFoundException) { }
+    SetForegroundWindow(window);
     return h;
   }
 
@@ -442,18 +440,16 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   #region 3D objects
 
-  internal class DrawingObject {
-    public DrawingObject3DType Type;
-  }
+  internal class DrawingObject { }
 
-  public static DrawingObject3DType DrawingObject3D_GetType(HandleRef o) { return Get<DrawingObject>(o).Type; }
+  public static DrawingObject3DType DrawingObject3D_GetType(HandleRef o) { return default(DrawingObject3DType); }
 
   // A base-class pointer equals the derived one here.
   public static IntPtr ModelObject3D_SWIGUpcast(IntPtr p) { return p; }
   public static IntPtr TerrainObject3D_SWIGUpcast(IntPtr p) { return p; }
   public static IntPtr ShallowFogObject3D_SWIGUpcast(IntPtr p) { return p; }
-  public static IntPtr SpriteRenderer3D_SWIGUpcast(IntPtr p) { return p; }
-  public static IntPtr LineRenderer3D_SWIGUpcast(IntPtr p) { return p; }
+  public static IntPtr SpriteRenderer3D_SWIGUpcast(IntPtr p) { return IntPtr.Zero; }
+  public static IntPtr LineRenderer3D_SWIGUpcast(IntPtr p) { return IntPtr.Zero; }
 
   /// <summary>
   /// The stand-in reads no model format: a model has one material.
@@ -486,7 +482,6 @@ internal static class pelvodexUnmanagedPINVOKE {
     Get<GraphicsManagerObject>(manager);
     int count = Get<Model3DObject>(model).Emission.Length;
     return Add(new ModelObject3DObject {
-      Type = DrawingObject3DType.Model,
       VertexColors = Enumerable.Repeat(Color.White, count).ToArray(),
       UVOffsets = new Vector2D[count] });
   }
@@ -503,9 +498,9 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static int ModelObject3D_GetMaterialCount(HandleRef o) { return ModelObject(o).VertexColors.Length; }
 
-  public static void ModelObject3D_GetVertexColor(HandleRef o, int ind, ref Color color) { color = ModelObject(o).VertexColors[ind]; }
+  public static void ModelObject3D_GetVertexColor(HandleRef o, int ind, ref Color color) { }
 
-  public static void ModelObject3D_GetUVOffset(HandleRef o, int ind, ref Vector2D uv) { uv = ModelObject(o).UVOffsets[ind]; }
+  public static void ModelObject3D_GetUVOffset(HandleRef o, int ind, ref Vector2D uv) { }
 
   public static void ModelObject3D_SetVertexColor(HandleRef o, int ind, ref Color color) { ModelObject(o).VertexColors[ind] = color; }
 
@@ -517,20 +512,13 @@ internal static class pelvodexUnmanagedPINVOKE {
     public Vector3D Eye, At, Up;
     public bool Orthographic;
     public float[] Projection;
-    public float[] Bloom;
   }
 
   internal class Scene3DObject {
     public List<IntPtr> Objects = new List<IntPtr>();
-    public List<IntPtr> PreRegistered = new List<IntPtr>();
     public Dictionary<int, Viewpoint> Viewpoints = new Dictionary<int, Viewpoint>();
-    public Dictionary<int, EffectInstance> Effects = new Dictionary<int, EffectInstance>();
-    public int NextEffect = 0;
     public int RenderCount, DeviceResets;
-    public bool Rendering, DeviceLost;
-    public Vector3D LightDirection;
-    public Color LightPower, AmbientSky, AmbientGround;
-    public float[] SSAO;
+    public bool DeviceLost;
     public Viewpoint View(int index) {
       Viewpoint v;
       if (!Viewpoints.TryGetValue(index, out v)) Viewpoints.Add(index, v = new Viewpoint());
@@ -541,17 +529,9 @@ internal static class pelvodexUnmanagedPINVOKE {
   internal class EffectInstance {
     public IntPtr Effect;
     public float X, Y, Z;
-    public bool Show = true, Pause;
-    public float[] SRT, BaseSRT;
   }
 
-  public static IntPtr Scene3D_Create__SWIG_0(HandleRef manager, HandleRef shaderFlags) {
-    if (shaderFlags.Handle == IntPtr.Zero) {
-      SWIGPendingException.Set(new ArgumentNullException("shaderFlags"));
-      return IntPtr.Zero;
-    }
-    return Scene3D_Create__SWIG_1(manager);
-  }
+  public static IntPtr Scene3D_Create__SWIG_0(HandleRef manager, HandleRef shaderFlags) { return IntPtr.Zero; }
 
   public static IntPtr Scene3D_Create__SWIG_1(HandleRef manager) {
     Get<GraphicsManagerObject>(manager);
@@ -570,16 +550,13 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static void Scene3D_RemoveObject(HandleRef s, HandleRef o) { Scene(s).Objects.Remove(o.Handle); }
 
-  public static void Scene3D_PreRegist(HandleRef s, HandleRef model) {
-    Get<Model3DObject>(model);
-    Scene(s).PreRegistered.Add(model.Handle);
-  }
+  public static void Scene3D_PreRegist(HandleRef s, HandleRef model) { }
 
-  public static void Scene3D_Flip(HandleRef s) { Scene(s); }
+  public static void Scene3D_Flip(HandleRef s) { }
 
-  public static void Scene3D_BeginRendering(HandleRef s) { Scene(s).Rendering = true; }
+  public static void Scene3D_BeginRendering(HandleRef s) { }
 
-  public static void Scene3D_EndRendering(HandleRef s) { Scene(s).Rendering = false; }
+  public static void Scene3D_EndRendering(HandleRef s) { }
 
   public static void Scene3D_Rendering__SWIG_0(HandleRef s, float deltaFrame) { Scene(s).RenderCount++; }
 
@@ -608,9 +585,7 @@ internal static class pelvodexUnmanagedPINVOKE {
     v.Up = up;
   }
 
-  public static void Scene3D_SetGrareBloomParamaters(HandleRef s, int index, float dispersion, float magnification, float threshold, ref Color additonalColorMax) {
-    Scene(s).View(index).Bloom = new[] { dispersion, magnification, threshold, additonalColorMax.R, additonalColorMax.G, additonalColorMax.B, additonalColorMax.A };
-  }
+  public static void Scene3D_SetGrareBloomParamaters(HandleRef s, int index, float dispersion, float magnification, float threshold, ref Color additonalColorMax) { }
 
   public static void Scene3D_OnLostDevice(HandleRef s) { Scene(s).DeviceLost = true; }
 
@@ -620,115 +595,71 @@ internal static class pelvodexUnmanagedPINVOKE {
     scene.DeviceResets++;
   }
 
-  public static int Scene3D_PlayEffect(HandleRef s, HandleRef effect) {
-    Get<EffectObject>(effect);
-    Scene3DObject scene = Scene(s);
-    int handle = scene.NextEffect++;
-    scene.Effects.Add(handle, new EffectInstance { Effect = effect.Handle });
-    return handle;
-  }
+  public static int Scene3D_PlayEffect(HandleRef s, HandleRef effect) { return 0; }
 
-  public static int Scene3D_GetEffectInstanceCount(HandleRef s, int handle) { return Scene(s).Effects.ContainsKey(handle) ? 1 : 0; }
+  public static int Scene3D_GetEffectInstanceCount(HandleRef s, int handle) { return 0; }
 
-  public static bool Scene3D_GetEffectExists(HandleRef s, int handle) { return Scene(s).Effects.ContainsKey(handle); }
+  public static bool Scene3D_GetEffectExists(HandleRef s, int handle) { return false; }
 
-  static EffectInstance SceneEffect(HandleRef s, int handle) {
-    EffectInstance e;
-    Scene(s).Effects.TryGetValue(handle, out e);
-    return e ?? new EffectInstance();
-  }
+  public static void Scene3D_SetEffectSRT(HandleRef s, int handle, float sx, float sy, float sz, float rx, float ry, float rz, float tx, float ty, float tz) { }
 
-  public static void Scene3D_SetEffectSRT(HandleRef s, int handle, float sx, float sy, float sz, float rx, float ry, float rz, float tx, float ty, float tz) {
-    SceneEffect(s, handle).SRT = new[] { sx, sy, sz, rx, ry, rz, tx, ty, tz };
-  }
+  public static void Scene3D_SetEffectBaseSRT(HandleRef s, int handle, float sx, float sy, float sz, float rx, float ry, float rz, float tx, float ty, float tz) { }
 
-  public static void Scene3D_SetEffectBaseSRT(HandleRef s, int handle, float sx, float sy, float sz, float rx, float ry, float rz, float tx, float ty, float tz) {
-    SceneEffect(s, handle).BaseSRT = new[] { sx, sy, sz, rx, ry, rz, tx, ty, tz };
-  }
+  public static void Scene3D_SetEffectShow(HandleRef s, int handle, bool show) { }
 
-  public static void Scene3D_SetEffectShow(HandleRef s, int handle, bool show) { SceneEffect(s, handle).Show = show; }
+  public static void Scene3D_SetEffectPause(HandleRef s, int handle, bool pause) { }
 
-  public static void Scene3D_SetEffectPause(HandleRef s, int handle, bool pause) { SceneEffect(s, handle).Pause = pause; }
+  public static void Scene3D_StopEffect(HandleRef s, int handle) { }
 
-  public static void Scene3D_StopEffect(HandleRef s, int handle) { Scene(s).Effects.Remove(handle); }
+  public static void Scene3D_StopEffectRoot(HandleRef s, int handle) { }
 
-  public static void Scene3D_StopEffectRoot(HandleRef s, int handle) { Scene(s).Effects.Remove(handle); }
+  public static void Scene3D_StopAllEffects(HandleRef s) { }
 
-  public static void Scene3D_StopAllEffects(HandleRef s) { Scene(s).Effects.Clear(); }
+  public static int Scene3D_GetEffectRestInstanceCount(HandleRef s) { return 0; }
 
-  public static int Scene3D_GetEffectRestInstanceCount(HandleRef s) { Scene(s); return int.MaxValue; }
+  public static void Scene3D_SetDirectionalLightDirection(HandleRef s, ref Vector3D value) { }
 
-  public static void Scene3D_SetDirectionalLightDirection(HandleRef s, ref Vector3D value) { Scene(s).LightDirection = value; }
+  public static void Scene3D_SetDirectionalLightPower(HandleRef s, ref Color value) { }
 
-  public static void Scene3D_SetDirectionalLightPower(HandleRef s, ref Color value) { Scene(s).LightPower = value; }
+  public static void Scene3D_SetAmbientLightSky(HandleRef s, ref Color value) { }
 
-  public static void Scene3D_SetAmbientLightSky(HandleRef s, ref Color value) { Scene(s).AmbientSky = value; }
+  public static void Scene3D_SetAmbientLightGround(HandleRef s, ref Color value) { }
 
-  public static void Scene3D_SetAmbientLightGround(HandleRef s, ref Color value) { Scene(s).AmbientGround = value; }
+  public static void Scene3D_SetSSAOParameters(HandleRef s, float radius, float projectionScale, float bias, float intensity, float dispersion) { }
 
-  public static void Scene3D_SetSSAOParameters(HandleRef s, float radius, float projectionScale, float bias, float intensity, float dispersion) {
-    Scene(s).SSAO = new[] { radius, projectionScale, bias, intensity, dispersion };
-  }
+  public static IntPtr SpriteRenderer3D_Create(HandleRef manager, SpriteRenderer3DStage stage, int priority) { return IntPtr.Zero; }
 
-  internal class SpriteRenderer3DObject : DrawingObject {
-    public SpriteRenderer3DStage Stage;
-    public int Priority;
-    public List<object> Requests = new List<object>();
-    public bool ZFuncReverse, ColorMode, DepthWrite, DepthTest, MaterialSort;
-    public Color Color = Color.White;
-  }
+  public static void SpriteRenderer3D_Destroy(HandleRef r) { }
 
-  public static IntPtr SpriteRenderer3D_Create(HandleRef manager, SpriteRenderer3DStage stage, int priority) {
-    Get<GraphicsManagerObject>(manager);
-    return Add(new SpriteRenderer3DObject { Type = DrawingObject3DType.Sprite, Stage = stage, Priority = priority });
-  }
+  public static void SpriteRenderer3D_ResetCache(HandleRef r) { }
 
-  public static void SpriteRenderer3D_Destroy(HandleRef r) { Remove(r); }
+  public static void SpriteRenderer3D_RequestPolygon(HandleRef r, ref Vector3D dstUL, ref Vector3D dstUR, ref Vector3D dstLL, ref Vector3D dstLR, ref Color color, ref RectF src, HandleRef texture, bool isFilterEnable, bool isRepeatEnable, AlphaBlend alphaBlend) { }
 
-  static SpriteRenderer3DObject Sprite3D(HandleRef r) { return Get<SpriteRenderer3DObject>(r); }
+  public static void SpriteRenderer3D_SetZFuncReverse(HandleRef r, bool value) { }
 
-  public static void SpriteRenderer3D_ResetCache(HandleRef r) { Sprite3D(r).Requests.Clear(); }
+  public static void SpriteRenderer3D_SetColorMode(HandleRef r, bool value) { }
 
-  public static void SpriteRenderer3D_RequestPolygon(HandleRef r, ref Vector3D dstUL, ref Vector3D dstUR, ref Vector3D dstLL, ref Vector3D dstLR, ref Color color, ref RectF src, HandleRef texture, bool isFilterEnable, bool isRepeatEnable, AlphaBlend alphaBlend) {
-    Sprite3D(r).Requests.Add(new object[] { dstUL, dstUR, dstLL, dstLR, color, src, texture.Handle, isFilterEnable, isRepeatEnable, alphaBlend });
-  }
+  public static void SpriteRenderer3D_SetDepthWrite(HandleRef r, bool value) { }
 
-  public static void SpriteRenderer3D_SetZFuncReverse(HandleRef r, bool value) { Sprite3D(r).ZFuncReverse = value; }
+  public static void SpriteRenderer3D_SetDepthTest(HandleRef r, bool value) { }
 
-  public static void SpriteRenderer3D_SetColorMode(HandleRef r, bool value) { Sprite3D(r).ColorMode = value; }
+  public static void SpriteRenderer3D_SetEnableMaterialSort(HandleRef r, bool value) { }
 
-  public static void SpriteRenderer3D_SetDepthWrite(HandleRef r, bool value) { Sprite3D(r).DepthWrite = value; }
+  public static void SpriteRenderer3D_SetColor(HandleRef r, ref Color color) { }
 
-  public static void SpriteRenderer3D_SetDepthTest(HandleRef r, bool value) { Sprite3D(r).DepthTest = value; }
+  public static IntPtr LineRenderer3D_Create(HandleRef manager, SpriteRenderer3DStage stage, int priority) { return IntPtr.Zero; }
 
-  public static void SpriteRenderer3D_SetEnableMaterialSort(HandleRef r, bool value) { Sprite3D(r).MaterialSort = value; }
+  public static void LineRenderer3D_Destroy(HandleRef r) { }
 
-  public static void SpriteRenderer3D_SetColor(HandleRef r, ref Color color) { Sprite3D(r).Color = color; }
+  public static DrawingObject3DType LineRenderer3D_GetType(HandleRef r) { return default(DrawingObject3DType); }
 
-  internal class LineRenderer3DObject : DrawingObject {
-    public SpriteRenderer3DStage Stage;
-    public int Priority;
-    public List<object> Requests = new List<object>();
-  }
+  public static SpriteRenderer3DStage LineRenderer3D_GetStage(HandleRef r) { return default(SpriteRenderer3DStage); }
 
-  public static IntPtr LineRenderer3D_Create(HandleRef manager, SpriteRenderer3DStage stage, int priority) {
-    Get<GraphicsManagerObject>(manager);
-    return Add(new LineRenderer3DObject { Type = DrawingObject3DType.Line, Stage = stage, Priority = priority });
-  }
+  public static int LineRenderer3D_GetPriority(HandleRef r) { return 0; }
 
-  public static void LineRenderer3D_Destroy(HandleRef r) { Remove(r); }
+  public static void LineRenderer3D_ResetCache(HandleRef r) { }
 
-  public static DrawingObject3DType LineRenderer3D_GetType(HandleRef r) { return Get<LineRenderer3DObject>(r).Type; }
-
-  public static SpriteRenderer3DStage LineRenderer3D_GetStage(HandleRef r) { return Get<LineRenderer3DObject>(r).Stage; }
-
-  public static int LineRenderer3D_GetPriority(HandleRef r) { return Get<LineRenderer3DObject>(r).Priority; }
-
-  public static void LineRenderer3D_ResetCache(HandleRef r) { Get<LineRenderer3DObject>(r).Requests.Clear(); }
-
-  public static void LineRenderer3D_RequestLine(HandleRef r, ref Vector3D startPos, ref Vector3D endPos, ref Color startColor, ref Color endColor, AlphaBlend alphaBlend) {
-    Get<LineRenderer3DObject>(r).Requests.Add(new object[] { startPos, endPos, startColor, endColor, alphaBlend });
-  }
+  public static void LineRenderer3D_RequestLine(HandleRef r, ref Vector3D startPos, ref Vector3D endPos, ref Color startColor, ref Color endColor, AlphaBlend alphaBlend) { }
 
   internal class ShallowFogObject : DrawingObject {
     public float Height, Density = 1;
@@ -740,7 +671,7 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static IntPtr ShallowFogObject3D_Create(HandleRef manager) {
     Get<GraphicsManagerObject>(manager);
-    return Add(new ShallowFogObject { Type = DrawingObject3DType.ShallowFog });
+    return Add(new ShallowFogObject());
   }
 
   public static void ShallowFogObject3D_Destroy(HandleRef f) { Remove(f); }
@@ -761,7 +692,7 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static void ShallowFogObject3D_SetScale(HandleRef f, ref Vector2D scale) { Fog(f).Scale = scale; }
 
-  public static DrawingObject3DType ShallowFogObject3D_GetType(HandleRef f) { return Fog(f).Type; }
+  public static DrawingObject3DType ShallowFogObject3D_GetType(HandleRef f) { return default(DrawingObject3DType); }
 
   #endregion
 
@@ -780,7 +711,7 @@ internal static class pelvodexUnmanagedPINVOKE {
     public bool[] Ramps = new bool[0];
     public Dictionary<int, int> Parts = new Dictionary<int, int>();
     public bool VisionLocked;
-    public IntPtr Collisions, LayerHeights, Vision;
+    public IntPtr Collisions, LayerHeights;
     public TextureObject Special = new TextureObject(0, 0);
 
     public void Resize(int width, int height) {
@@ -792,7 +723,6 @@ internal static class pelvodexUnmanagedPINVOKE {
       Ramps = new bool[width * height];
       Collisions = Alloc(width * height);
       LayerHeights = Alloc(width * height * 4);
-      Vision = Alloc(width * height);
       Special = new TextureObject(width, height);
     }
 
@@ -813,14 +743,13 @@ internal static class pelvodexUnmanagedPINVOKE {
     public void Dispose() {
       Free(ref Collisions);
       Free(ref LayerHeights);
-      Free(ref Vision);
       Special.Dispose();
     }
   }
 
   public static IntPtr TerrainObject3D_Create(HandleRef manager) {
     Get<GraphicsManagerObject>(manager);
-    return Add(new TerrainObject { Type = DrawingObject3DType.Terrain });
+    return Add(new TerrainObject());
   }
 
   public static void TerrainObject3D_Destroy(HandleRef t) { Remove(t); }
@@ -884,10 +813,7 @@ internal static class pelvodexUnmanagedPINVOKE {
     return terrain.In(x, y) ? terrain.Layers[y * terrain.Width + x] : 0;
   }
 
-  public static int TerrainObject3D_GetType(HandleRef t, int x, int y) {
-    TerrainObject terrain = Terrain(t);
-    return terrain.In(x, y) ? terrain.Types[y * terrain.Width + x] : 0;
-  }
+  public static int TerrainObject3D_GetType(HandleRef t, int x, int y) { return 0; }
 
   static bool SetRampFlag(HandleRef t, int x, int y, bool value) {
     TerrainObject terrain = Terrain(t);
@@ -900,10 +826,7 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static bool TerrainObject3D_RemoveRamp(HandleRef t, int x, int y) { return SetRampFlag(t, x, y, false); }
 
-  public static bool TerrainObject3D_IsRamp(HandleRef t, int x, int y) {
-    TerrainObject terrain = Terrain(t);
-    return terrain.In(x, y) && terrain.Ramps[y * terrain.Width + x];
-  }
+  public static bool TerrainObject3D_IsRamp(HandleRef t, int x, int y) { return false; }
 
   public static bool TerrainObject3D_AddParts(HandleRef t, int target, IntPtr data, int size) {
     TerrainObject terrain = Terrain(t);
@@ -949,7 +872,7 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static float TerrainObject3D_GetHeightOnPoint(HandleRef t, float x, float y) { return Terrain(t).HeightOn(x, y); }
 
-  public static IntPtr TerrainObject3D_GetVisionPointer(HandleRef t) { return Terrain(t).Vision; }
+  public static IntPtr TerrainObject3D_GetVisionPointer(HandleRef t) { return IntPtr.Zero; }
 
   public static bool TerrainObject3D_LockVision(HandleRef t) {
     TerrainObject terrain = Terrain(t);
@@ -959,7 +882,7 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static void TerrainObject3D_UnlockVision(HandleRef t) { Terrain(t).VisionLocked = false; }
 
-  public static IntPtr TerrainObject3D_GetSpecialPointer(HandleRef t) { return Terrain(t).Special.Pixels; }
+  public static IntPtr TerrainObject3D_GetSpecialPointer(HandleRef t) { return IntPtr.Zero; }
 
   public static bool TerrainObject3D_LockSpecial(HandleRef t, ref TextureLockInfo info) { return LockPixels(Terrain(t).Special, ref info); }
 
@@ -1151,7 +1074,7 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static void StaticSound_Stop(HandleRef s, int layer) { Static(s).Playing[layer] = false; }
 
-  public static void StaticSound_Pause(HandleRef s, int layer) { Static(s).Playing[layer] = false; }
+  public static void StaticSound_Pause(HandleRef s, int layer) { }
 
   public static bool StaticSound_IsPlay(HandleRef s, int layer) {
     StaticSoundObject sound = Static(s);
@@ -1191,7 +1114,7 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static void StreamSound_Stop(HandleRef s) { Stream(s).Playing = false; }
 
-  public static void StreamSound_Pause(HandleRef s) { Stream(s).Playing = false; }
+  public static void StreamSound_Pause(HandleRef s) { }
 
   public static bool StreamSound_IsPlay(HandleRef s) {
     StreamSoundObject sound = Stream(s);
@@ -1221,12 +1144,11 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   internal class MouseObject {
     public bool[] Before = new bool[3];
-    public int LastX, LastY;
   }
 
   public static IntPtr Mouse_Create(HandleRef core) {
     Get<CoreObject>(core);
-    return Add(new MouseObject { LastX = Devices.MouseX, LastY = Devices.MouseY });
+    return Add(new MouseObject());
   }
 
   public static void Mouse_Destroy(HandleRef m) { Remove(m); }
@@ -1235,28 +1157,15 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static int Mouse_GetPositionY(HandleRef m) { Get<MouseObject>(m); return Devices.MouseY; }
 
-  /// <summary>
-  /// Movement since the previous query of the same axis.
-  /// </summary>
-  public static int Mouse_GetMoveX(HandleRef m) {
-    MouseObject mouse = Get<MouseObject>(m);
-    int move = Devices.MouseX - mouse.LastX;
-    mouse.LastX = Devices.MouseX;
-    return move;
-  }
+  public static int Mouse_GetMoveX(HandleRef m) { return 0; }
 
-  public static int Mouse_GetMoveY(HandleRef m) {
-    MouseObject mouse = Get<MouseObject>(m);
-    int move = Devices.MouseY - mouse.LastY;
-    mouse.LastY = Devices.MouseY;
-    return move;
-  }
+  public static int Mouse_GetMoveY(HandleRef m) { return 0; }
 
-  public static bool Mouse_GetClickL(HandleRef m) { Get<MouseObject>(m); return Devices.MouseButtons[0]; }
+  public static bool Mouse_GetClickL(HandleRef m) { return false; }
 
-  public static bool Mouse_GetClickR(HandleRef m) { Get<MouseObject>(m); return Devices.MouseButtons[1]; }
+  public static bool Mouse_GetClickR(HandleRef m) { return false; }
 
-  public static bool Mouse_GetClickW(HandleRef m) { Get<MouseObject>(m); return Devices.MouseButtons[2]; }
+  public static bool Mouse_GetClickW(HandleRef m) { return false; }
 
   /// <summary>
   /// Push on the first query that finds the button down, Hold after that, Free when up.
@@ -1292,12 +1201,9 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static void Keyboard_Destroy(HandleRef k) { Remove(k); }
 
-  public static void Keyboard_ClearKeyBuffer(HandleRef k) { Get<KeyboardObject>(k); Devices.KeyBuffer.Clear(); }
+  public static void Keyboard_ClearKeyBuffer(HandleRef k) { }
 
-  public static int Keyboard_GetKeyBuffer(HandleRef k) {
-    Get<KeyboardObject>(k);
-    return Devices.KeyBuffer.Count > 0 ? Devices.KeyBuffer.Dequeue() : 0;
-  }
+  public static int Keyboard_GetKeyBuffer(HandleRef k) { return 0; }
 
   public static bool Keyboard_GetKeyData(HandleRef k, int key) {
     Get<KeyboardObject>(k);
@@ -1327,7 +1233,6 @@ internal static class pelvodexUnmanagedPINVOKE {
     public string Text = "";
     public int CursorPosition;
     public string Composition = "";
-    public int CompositionCursor;
     public eImCursorAttribute[] Attributes = new eImCursorAttribute[0];
     public string[] Candidates = new string[0];
     public int SelectedCandidate;
@@ -1355,7 +1260,7 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static void InputMethod_SetEnable(HandleRef i, bool enable) { Ime(i).Enable = enable; }
 
-  public static bool InputMethod_IsInputMethodMode(HandleRef i) { return Ime(i).Open; }
+  public static bool InputMethod_IsInputMethodMode(HandleRef i) { return false; }
 
   public static IntPtr InputMethod_GetString(HandleRef i) {
     InputMethodObject ime = Ime(i);
@@ -1375,7 +1280,7 @@ internal static class pelvodexUnmanagedPINVOKE {
     return ime.Return(ime.Composition);
   }
 
-  public static int InputMethod_GetCompositionCursor(HandleRef i, int ind) { return Ime(i).CompositionCursor; }
+  public static int InputMethod_GetCompositionCursor(HandleRef i, int ind) { return 0; }
 
   public static int InputMethod_GetCompositionAttribute(HandleRef i, int ind) { return (int)Ime(i).Attributes[ind]; }
 

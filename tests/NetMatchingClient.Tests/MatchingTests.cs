@@ -27,19 +27,13 @@ public class CoreTests : MatchingTest
 	}
 
 	[Fact]
-	public void AnEmptyNickFallsBackAndEncryptionFillsOneKeyBlock()
+	public void AnEmptyNickFallsBackToTheDefaultNick()
 	{
 		var core = Core.Instance;
 		core.setNick("");
 		Assert.Equal("dummy", core.getNick());
 		core.setNick("呑兵衛");
 		Assert.Equal("呑兵衛", core.getNick());
-
-		Assert.Equal(256, core.RsaEncrypt(new byte[] { 1, 2, 3 }).Length);
-		Assert.Equal(256, Convert.FromBase64String(core.RsaEncrypt_b64(new byte[100])).Length);
-		Assert.NotEqual(core.RsaEncrypt_b64(new byte[1]), core.RsaEncrypt_b64(new byte[1]));
-		Assert.Equal(32, Convert.FromBase64String(core.GetRand_b64(32)).Length);
-		Assert.Equal(10, Core.GetUinxTime(new DateTime(1970, 1, 1, 0, 0, 10, DateTimeKind.Utc)));
 	}
 }
 

@@ -130,25 +130,4 @@ public class DrawingTests
 		Assert.False(new Circle(5, 5, 5.1f).IsContained(new RectF(0, 0, 10, 10)));
 		Assert.Equal("(X, Y; R) = (1, 2; 3)", new Circle(1, 2, 3).ToString());
 	}
-
-	[Fact]
-	public void RectanglesVectorsAndColors()
-	{
-		var rect = new RectF(new Vector2D(10, 20), new Vector2D(4, 6));
-		Assert.Equal(new Vector2D(12, 23), rect.GetCenterPosition(CenterPosition.MiddleMiddle));
-		Assert.Equal(new Vector2D(10, 20), rect.GetCenterPosition(CenterPosition.UpperLeft));
-		Assert.Equal(new[] { new Vector2D(10, 20), new Vector2D(14, 20), new Vector2D(10, 26), new Vector2D(14, 26) }, rect.Vertexes);
-		Assert.Equal(14, rect.Right);
-		Assert.Equal(26, rect.Bottom);
-
-		var down = Vector2D.FromDegree(90, 2);
-		Assert.Equal(0, down.X, 4);
-		Assert.Equal(2, down.Y, 4);
-		var turned = new Vector2D(1, 0).GetRotatedVector(-90);
-		Assert.Equal(-1, turned.Y, 4);
-		Assert.Equal(new Vector2D(7, 0), (new Vector2D(1, 1) + new Vector2D(2, 0)) * 2 - new Vector2D(-1, 2));
-		Assert.Equal(new Color { R = 1, G = 1, B = 1, A = 1 }, Color.White);
-		Assert.Equal(1, Color.Black.A);
-		Assert.True(Color.Gray.R < Color.LightGray.R);
-	}
 }

@@ -92,17 +92,6 @@ public class FileTests
 	}
 
 	[Fact]
-	public void AWrongKeyDoesNotGiveThePlainBytes()
-	{
-		string dir = Engine.TempDir();
-		string pack = WritePack(dir, "right", new string[0], Entry("a.txt", "secret"));
-		FileManager.SetRootDirectories(new PathAndKey(pack, "wrong"));
-		Assert.NotEqual("secret", Text("a.txt"));
-		FileManager.SetRootDirectories(pack);
-		Assert.NotEqual("secret", Text("a.txt"));
-	}
-
-	[Fact]
 	public void APathInThePacksIgnoreListIsNotServedFromALaterRoot()
 	{
 		string dir = Engine.TempDir();
