@@ -108,19 +108,19 @@ public class ResourceTests
 		SoundManager.OutputStatic = true;
 		Assert.Null(SoundManager.CreateStaticSound("missing.wav", 2, 1));
 
-		// A half-second wave (8000 bytes a second) played once gives its layer back after its length.
+		// A one-second wave (8000 bytes a second) played once gives its layer back after its length.
 		var wave = new System.Collections.Generic.List<byte>();
 		wave.AddRange(System.Text.Encoding.ASCII.GetBytes("RIFF\0\0\0\0WAVEfmt "));
 		foreach (int field in new[] { 16, 0x10001, 8000, 8000, 0x80001 }) wave.AddRange(System.BitConverter.GetBytes(field));
 		wave.AddRange(System.Text.Encoding.ASCII.GetBytes("data"));
-		wave.AddRange(System.BitConverter.GetBytes(4000));
-		wave.AddRange(new byte[4000]);
-		File.WriteAllBytes(Path.Combine(dir, "half.wav"), wave.ToArray());
-		var once = SoundManager.CreateStaticSound("half.wav", 1, 1);
+		wave.AddRange(System.BitConverter.GetBytes(8000));
+		wave.AddRange(new byte[8000]);
+		File.WriteAllBytes(Path.Combine(dir, "second.wav"), wave.ToArray());
+		var once = SoundManager.CreateStaticSound("second.wav", 1, 1);
 		Assert.NotEqual(-1, once.Play(false));
 		Engine.Frames(100);
 		Assert.Equal(-1, once.Play(false));
-		System.Threading.Thread.Sleep(500);
+		System.Threading.Thread.Sleep(1000);
 		Engine.Frames(100);
 		Assert.NotEqual(-1, once.Play(false));
 	}
