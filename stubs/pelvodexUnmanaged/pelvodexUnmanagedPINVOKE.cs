@@ -1087,7 +1087,7 @@ internal static class pelvodexUnmanagedPINVOKE {
   internal class StreamSoundObject {
     public string Name, Plugin;
     public bool Playing;
-    public int LoopCount;
+    public int LoopCount = -1; // until Play gives one, a stream (started by FadeIn) does not end
     public float Volume = 100;
     public float LoopStart, LoopEnd;
     public double Length;
