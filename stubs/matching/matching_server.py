@@ -93,11 +93,10 @@ class Handler(http.server.BaseHTTPRequestHandler):
         answer = self.server.state.answer(name, self.client_address[0], body)
         # Logged before answering, so the log keeps the order in which the clients got answers.
         print("%s %s -> %r" % (name, self.client_address[0], "404" if answer is None else answer[:40]), flush=True)
-        if answer is None:
-            self.send_error(404)
-            return
-        data = answer.encode()
-        self.send_response(200)
+        # A 404 keeps the connection open like any answer: send_error would close it, and a client
+        # that reuses its pooled connection then fails on its next request.
+        data = (answer or "").encode()
+        self.send_response(200 if answer is not None else 404)
         self.send_header("Content-Type", "text/plain; charset=utf-8")
         self.send_header("Content-Length", str(len(data)))
         self.end_headers()
