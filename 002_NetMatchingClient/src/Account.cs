@@ -70,6 +70,8 @@ namespace NetMatchingClient
     {
       byte[] str_bytes = utf8Encoding.GetBytes(str);
       int length = str_bytes.Length > bytes ? bytes : str_bytes.Length;
+      // the cut steps back to the start of a character, so no UTF-8 sequence is split.
+      while (length < str_bytes.Length && (str_bytes[length] & 0xC0) == 0x80) --length;
 
       return length.ToString("D2") + utf8Encoding.GetString(str_bytes, 0, length);
     }

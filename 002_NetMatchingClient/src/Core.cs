@@ -101,6 +101,7 @@ namespace NetMatchingClient
     /// @brief encrypt data by RSA with public key.
     public byte[] RsaEncrypt(byte[] data)
     {
+      if (rsa != null) rsa.Dispose();
       rsa = new RSACryptoServiceProvider(2048);
       rsa.FromXmlString(keyStr_xml);
       return rsa.Encrypt(data, false);
@@ -118,6 +119,7 @@ namespace NetMatchingClient
     /// @brief decrypt data by RSA with private key.
     public byte[] RsaDecrypt(byte[] data)
     {
+      if (rsa != null) rsa.Dispose();
       rsa = new RSACryptoServiceProvider(2048);
       rsa.FromXmlString(keyStr_priv_xml);
       return rsa.Decrypt(data, false);

@@ -134,6 +134,8 @@ namespace NetMatchingClient
     {
       byte[] str_bytes = utf8Encoding.GetBytes(str);
       int length = str_bytes.Length > bytes ? bytes : str_bytes.Length;
+      // the cut steps back to the start of a character, so no UTF-8 sequence is split.
+      while (length < str_bytes.Length && (str_bytes[length] & 0xC0) == 0x80) --length;
 
       return length.ToString("D2") + utf8Encoding.GetString(str_bytes, 0, length);
     }
@@ -314,6 +316,9 @@ namespace NetMatchingClient
     /// @brief report match result
     public string reportMatch()
     {
+      // players not added yet get an empty uid, which the loop below fills in.
+      for (int c = playerUids.Count; c < playerNum; c++) addPlayer("");
+
       string plain = core.GetRand_b64(33);
       plain += match_id.ToString("x8");
       plain += wait_port.ToString("D5");

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography;
 using System.Text;
 using NetMatchingClient;
@@ -67,6 +68,14 @@ public class AccountTests : MatchingTest
 		Assert.Equal(1, Account.Instance.type);
 		Assert.Equal(1500, Account.Instance.rate);
 	}
+
+	[Fact]
+	public void ALongNickIsCutBetweenCharacters()
+	{
+		// Eleven three-byte characters are 33 bytes: the nick sent is cut to the ten that fit in 32.
+		var pack = typeof(Account).GetMethod("packString_D2", BindingFlags.NonPublic | BindingFlags.Instance);
+		Assert.Equal("30" + new string('呑', 10), pack.Invoke(Account.Instance, new object[] { new string('呑', 11), 32 }));
+	}
 }
 
 public class MatchTests : MatchingTest
@@ -98,6 +107,8 @@ public class MatchTests : MatchingTest
 
 		Assert.Equal("3", match.reportMatch());
 		Assert.Equal(3, match.getPlayerUidCount());
+		match.playerNum = 4;
+		Assert.Equal("4", match.reportMatch());
 		match.clearUids();
 		Assert.Equal(0, match.getPlayerUidCount());
 	}
