@@ -189,12 +189,13 @@ namespace pelvodex
 
         public bool RemoveMover(int id)
         {
-            return movers.Remove(id);
+            return movers.Remove(id) | newMovers.Remove(id);
         }
 
         public void ClearMover()
         {
             movers.Clear();
+            newMovers.Clear();
         }
 
         public void DrawRectangle(Vector2D position, Vector2D centerOffset, CenterPosition centerPosition, float angle, Vector2D scale, RectF src, Texture texture, Color[] colors, AlphaBlend alphaBlend, int drawingPriority)
@@ -298,6 +299,11 @@ namespace pelvodex
                                         AlphaBlend alphaBlend = pelvodex.AlphaBlend.Blend, int? drawingPriority = null,
                                         bool turnLR = false, bool turnUL = false)
         {
+            if (!SceneManager.Drawing) return;
+
+            if (!IsShown) return;
+            if (!Scene.IsShown) return;
+
             var parm = new Polygon2DParamater();
 
             centerOffset = centerOffset ?? Vector2D.Zero;
@@ -568,7 +574,8 @@ namespace pelvodex
             }
             if (movers.Count > 0)
             {
-                foreach (var param in movers)
+                // A callback may remove movers: a copy is walked, skipping the ones already removed.
+                foreach (var param in movers.ToArray().Where(p => movers.ContainsKey(p.Key)))
                 {
                     var targetMover = param;
                     if (!targetMover.Value.Update())

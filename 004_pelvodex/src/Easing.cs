@@ -12,8 +12,8 @@ namespace pelvodex
 		/// <returns></returns>
 		public static float[] GetEasingFunction(float a1, float a2)
 		{
-			float wa1 = (float)Math.Tan((a1 + 45.0) / 180.0 * Math.PI);
-			float wa2 = (float)Math.Tan((a2 + 45.0) / 180.0 * Math.PI);
+			float wa1 = (float)Math.Tan((45.0 - a1) / 180.0 * Math.PI);
+			float wa2 = (float)Math.Tan((45.0 - a2) / 180.0 * Math.PI);
 			float w1 = wa1;
 			float w2 = wa2 - wa1 - (1.0f - w1) * 2.0f;
 			float w0 = (wa2 - wa1 - w2 * 3.0f) / 2.0f;

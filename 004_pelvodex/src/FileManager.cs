@@ -61,7 +61,7 @@ namespace pelvodex {
         #endregion
         static FileManager() {
             currentEntryAssemblyUri = new Uri(Assembly.GetEntryAssembly().Location);
-            SetRootDirectories(currentEntryAssemblyUri.OriginalString);
+            SetRootDirectories(Path.GetDirectoryName(currentEntryAssemblyUri.LocalPath));
 
             packFileRegex = new Regex(@"[^/]+[.]pack/", RegexOptions.Compiled);
         }
@@ -193,8 +193,8 @@ namespace pelvodex {
             var ignores = new List<Uri>();
             foreach (var uriAndKey in CreateUriAndKey(path)) {
                 if (ignores.TrueForAll(igUri => !igUri.IsEqualOrAncestor(uriAndKey.URI))) {
-                    // PackFileの命名法則だったら
-                    if (ConsistOfPackFile(uriAndKey.URI)) {
+                    // PackFileの命名法則で、登録されたパックファイルだったら(でなければ実ディレクトリ)
+                    if (ConsistOfPackFile(uriAndKey.URI) && packFileContainer.ContainsKey(GetParentTopPackFilePath(uriAndKey.URI).LocalPath.ToLower())) {
                         // パックファイルに入っているか調べる
                         var topPackFileUri = GetParentTopPackFilePath(uriAndKey.URI);
                         // 小文字にして保存
@@ -315,8 +315,8 @@ namespace pelvodex {
             var ignores = new List<Uri>();
             foreach (var uriAndKey in CreateUriAndKey(path)) {
                 if (ignores.TrueForAll(igUri => !igUri.IsEqualOrAncestor(uriAndKey.URI))) {
-                    // PackFileの命名法則だったら
-                    if (ConsistOfPackFile(uriAndKey.URI)) {
+                    // PackFileの命名法則で、登録されたパックファイルだったら(でなければ実ディレクトリ)
+                    if (ConsistOfPackFile(uriAndKey.URI) && packFileContainer.ContainsKey(GetParentTopPackFilePath(uriAndKey.URI).LocalPath.ToLower())) {
                         // パックファイルに入っているか調べる
                         var topPackFileUri = GetParentTopPackFilePath(uriAndKey.URI);
                         // 小文字にして保存

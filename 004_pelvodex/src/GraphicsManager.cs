@@ -142,6 +142,7 @@ namespace pelvodex
                     fixed (byte* p = &data[0])
                     {
                         var texture_ = pelvodex.swig.Texture.CreateEditable(Native, (IntPtr)p, data.Length);
+                        if (texture_ == null) return null;
                         Texture texture = new Texture(texture_);
                         texturesNoFileNames.Add(nextID, texture);
                         nextID++;

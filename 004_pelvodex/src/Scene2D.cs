@@ -344,6 +344,9 @@ namespace pelvodex
 			bool turnLR = false,
 			bool turnUL = false)
 		{
+			if (!SceneManager.Drawing) { return; }
+			if (!IsShown) { return; }
+
 			Polygon2DParamater p = new Polygon2DParamater();
 
 			centerOffset = centerOffset ?? Vector2D.Zero;
@@ -597,7 +600,7 @@ namespace pelvodex
 
 				Vector2D center = circle.Center;
 
-				Vector2D textureCenter = new RectF(Vector2D.Zero, texture.Size.AsVector2D()).GetCenterPosition(centerPosition) + (centerOffset ?? Vector2D.Zero);
+				Vector2D textureCenter = new RectF(Vector2D.Zero, texture != null ? texture.Size.AsVector2D() : Vector2D.Zero).GetCenterPosition(centerPosition) + (centerOffset ?? Vector2D.Zero);
 				polygons[i] = new Polygon2DParamater();
 				polygons[i].DstUL = center + vector;
 				polygons[i].DstUR = center + vector2;

@@ -54,9 +54,9 @@ namespace pelvodex
 		/// <remarks>低レイヤー用のコンストラクタ</remarks>
 		public unsafe static StaticSound CreateStaticSound(string filepath, byte[] data, int layer, float baseVolume, bool is3D = false)
 		{	
-			fixed (byte* pdata = &data[0])
+			fixed (byte* pdata = data)
 			{
-				return CreateStaticSound( filepath, (System.IntPtr)pdata, data.Length, layer, baseVolume, is3D );
+				return CreateStaticSound( filepath, (System.IntPtr)pdata, data != null ? data.Length : 0, layer, baseVolume, is3D );
 			}
 		}
 
@@ -112,9 +112,9 @@ namespace pelvodex
 		/// <remarks>低レイヤー用のコンストラクタ</remarks>
 		public unsafe static StreamSound CreateStreamSound(string filepath, byte[] data, float baseVolume)
 		{
-			fixed (byte* pdata = &data[0])
+			fixed (byte* pdata = data)
 			{
-				return CreateStreamSound(filepath, (System.IntPtr)pdata, data.Length, baseVolume);
+				return CreateStreamSound(filepath, (System.IntPtr)pdata, data != null ? data.Length : 0, baseVolume);
 			}
 		}
 

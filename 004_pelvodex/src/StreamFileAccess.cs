@@ -45,7 +45,10 @@ namespace pelvodex
         public byte[] Read(int count)
         {
             byte[] result = new byte[System.Math.Max(count, 0)];
-            BaseStream.Read(result, 0, result.Length);
+            // Reads until count bytes or the end; the array holds only the bytes read.
+            int read = 0, size;
+            while (read < result.Length && (size = BaseStream.Read(result, read, result.Length - read)) > 0) read += size;
+            System.Array.Resize(ref result, read);
             return result;
         }
     }

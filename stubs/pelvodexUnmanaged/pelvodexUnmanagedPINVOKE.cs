@@ -5,7 +5,8 @@
  *
  * It keeps the state the engine stores and hands it back, and computes what its input gives:
  * textures decoded from image data, lockable pixel buffers, terrain grids, sound layer states that
- * end when a sound played without loop has run its length.
+ * end when a sound played without loop has run its length (a sound given no data is read from
+ * its file, as the library does).
  * It opens no window, draws nothing and plays nothing: draw requests are queued until ResetCache.
  * No input device is attached, so keys and buttons read as up and the IME has no composition,
  * unless a test sets that state through Devices or the live objects (InternalsVisibleTo).
@@ -1053,12 +1054,22 @@ internal static class pelvodexUnmanagedPINVOKE {
     return byteRate > 0 ? dataSize / byteRate : 0;
   }
 
+  /// <summary>
+  /// A sound's bytes: the data given or, given none, the named file's, which the library then reads
+  /// itself; null when there are none.
+  /// </summary>
+  static byte[] SoundData(string filename, IntPtr data, int size) {
+    byte[] b = data != IntPtr.Zero ? Bytes(data, size) : System.IO.File.Exists(filename) ? System.IO.File.ReadAllBytes(filename) : new byte[0];
+    return b.Length > 0 ? b : null;
+  }
+
   public static IntPtr StaticSound_Create(HandleRef core, string filename, IntPtr data, int size, int layerCount, bool is3DSound) {
     Get<CoreObject>(core);
-    if (data == IntPtr.Zero || size <= 0 || layerCount <= 0) return IntPtr.Zero;
+    byte[] bytes = SoundData(filename, data, size);
+    if (bytes == null || layerCount <= 0) return IntPtr.Zero;
     return Add(new StaticSoundObject {
       Name = filename, Playing = new bool[layerCount], Looping = new bool[layerCount], Volumes = new float[layerCount],
-      Length = SoundLength(Bytes(data, size)), Ends = new DateTime[layerCount] });
+      Length = SoundLength(bytes), Ends = new DateTime[layerCount] });
   }
 
   public static void StaticSound_Destroy(HandleRef s) { Remove(s); }
@@ -1096,8 +1107,9 @@ internal static class pelvodexUnmanagedPINVOKE {
 
   public static IntPtr StreamSound_Create(HandleRef core, string filename, IntPtr data, int size, string pluginName) {
     Get<CoreObject>(core);
-    if (data == IntPtr.Zero || size <= 0) return IntPtr.Zero;
-    return Add(new StreamSoundObject { Name = filename, Plugin = pluginName, Length = SoundLength(Bytes(data, size)) });
+    byte[] bytes = SoundData(filename, data, size);
+    if (bytes == null) return IntPtr.Zero;
+    return Add(new StreamSoundObject { Name = filename, Plugin = pluginName, Length = SoundLength(bytes) });
   }
 
   public static void StreamSound_Destroy(HandleRef s) { Remove(s); }

@@ -48,6 +48,9 @@ public class DrawingTests
 		Assert.Equal(110, circle[0].DstUL.X, 3);
 		Assert.Equal(new Vector2D(100, 100), circle[0].DstLL);
 		Assert.Equal(new Vector2D(4, 4), circle[0].SrcLL);
+		scene.Drawing = s => s.DrawCircle(new Circle(100, 100, 10), null, 6, 0);
+		Engine.Frames(1);
+		Assert.Equal(IntPtr.Zero, Engine.Renderer(scene).Requests.OfType<Polygon2DParamater>().First().TexturePtr);
 
 		scene.Drawing = s => { Rectangle(s, 100, 50); Rectangle(s, 2000, 50); };
 		scene.ViewpointForcus = new Vector2D(420, 240);

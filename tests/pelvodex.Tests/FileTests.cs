@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using pelvodex;
 using pelvodex.Packaging;
 using Xunit;
@@ -23,7 +25,7 @@ public class FileTests
 			top.AddRange(BitConverter.GetBytes((uint)Encoding.UTF8.GetByteCount(ignore)));
 			top.AddRange(Encoding.UTF8.GetBytes(ignore));
 		}
-		uint offset = (uint)(top.Count + files.Sum(f => 12 + Encoding.UTF8.GetByteCount(f.Key)));
+		uint offset = (uint)(top.Count + files.Sum(f => 12 + Encoding.UTF8.GetByteCount(f.Key.ToLower())));
 		var data = new List<byte>();
 		var keyBytes = Encoding.UTF8.GetBytes(key);
 		foreach (var file in files)
@@ -55,7 +57,13 @@ public class FileTests
 		File.WriteAllText(Path.Combine(second, "both.txt"), "two");
 		Directory.CreateDirectory(Path.Combine(second, "sub"));
 		File.WriteAllText(Path.Combine(second, "sub", "second.txt"), "2");
+		Directory.CreateDirectory(Path.Combine(second, "loose.pack"));
+		File.WriteAllText(Path.Combine(second, "loose.pack", "a.txt"), "loose");
 		FileManager.SetRootDirectories(first, second);
+
+		// A folder named like a pack but not a pack root is a plain folder.
+		Assert.Equal("loose", Text("loose.pack/a.txt"));
+		Assert.False(FileManager.Exists("loose.pack/none.txt"));
 
 		Assert.True(FileManager.Exists("sub/second.txt"));
 		Assert.Equal("2", Text("sub/second.txt"));
@@ -137,8 +145,18 @@ public class FileTests
 	public void StreamFileAccessSeeksAndReadsInsideAPack()
 	{
 		string dir = Engine.TempDir();
-		string pack = WritePack(dir, "key", new string[0], Entry("first.txt", "xx"), Entry("stream.txt", "0123456789"));
-		FileManager.SetRootDirectories(new PathAndKey(pack, "key"));
+		// In Turkish, I lower-cases to a two-byte letter: the header after that name stays readable.
+		var culture = Thread.CurrentThread.CurrentCulture;
+		Thread.CurrentThread.CurrentCulture = new CultureInfo("tr-TR");
+		try
+		{
+			string pack = WritePack(dir, "key", new string[0], Entry("FIRST.txt", "xx"), Entry("stream.txt", "0123456789"));
+			FileManager.SetRootDirectories(new PathAndKey(pack, "key"));
+		}
+		finally
+		{
+			Thread.CurrentThread.CurrentCulture = culture;
+		}
 
 		using (var stream = new StreamFileAccess("stream.txt"))
 		{

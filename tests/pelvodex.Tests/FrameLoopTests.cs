@@ -8,7 +8,9 @@ public class FrameLoopTests
 	[Fact]
 	public void ExitEndsDoEventAfterThatFrame()
 	{
-		Assert.Contains("frames=3 updated=3 active=True initialized=True", Engine.RunChild("exit"));
+		string output = Engine.RunChild("exit");
+		Assert.Contains("frames=3 updated=3 active=True initialized=True", output);
+		Assert.Contains("default root serves pelvodex.dll: True", output);
 	}
 
 	[Fact]

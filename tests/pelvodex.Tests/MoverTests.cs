@@ -21,11 +21,16 @@ public class MoverTests
 		var actor = NewActor(out scene);
 		var target = new Vector2D(100, 50);
 		actor.AddMover(Actor2DMover.EasePositionTo(target, EasingStart.Late, EasingEnd.Bound), 0, 4);
+		var normal = new Actor2DSprite();
+		scene.AddActor(normal);
+		normal.AddMover(Actor2DMover.EasePositionTo(target, EasingStart.Normal, EasingEnd.Normal), 0, 4);
 
 		Engine.Frames(2);
 		Assert.InRange(actor.Position.X, 1, 99);
+		Assert.InRange(normal.Position.X, 1, 99);
 		Engine.Frames(2);
 		Assert.Equal(target, actor.Position);
+		Assert.Equal(target, normal.Position);
 		actor.Position = Vector2D.Zero;
 		Engine.Frames(1);
 		Assert.Equal(Vector2D.Zero, actor.Position);
@@ -82,6 +87,17 @@ public class MoverTests
 		Engine.Frames(3);
 
 		Assert.Equal(new[] { "removed1", "false1", "late1", "end" }, counts);
+
+		// Movers not yet started can be removed or cleared, and a callback may remove movers.
+		counts.Clear();
+		Assert.True(actor.RemoveMover(actor.AddMover((a, c, m) => { counts.Add("pending" + c); return true; }, 0, 10)));
+		actor.AddMover((a, c, m) => { counts.Add("cleared" + c); return true; }, 0, 10);
+		actor.ClearMover();
+		int other = -1;
+		actor.AddMover((a, c, m) => { counts.Add("remover" + c); a.RemoveMover(other); return true; }, 0, 2, a => a.ClearMover());
+		other = actor.AddMover((a, c, m) => { counts.Add("other" + c); return true; }, 0, 10);
+		Engine.Frames(3);
+		Assert.Equal(new[] { "remover1", "remover2" }, counts);
 		Assert.Equal(-1, actor.AddMover(null, 0, 1));
 		scene.BeVanished();
 	}

@@ -119,6 +119,11 @@ public class MultiPlayerTests
 			Assert.Equal(ClientState.Disconnect, session.Connect().State);
 			Assert.Equal(1, session.Server.ClientCount);
 			Assert.True(session.Server.IsMaxClient);
+
+			// An address the IPv4 socket can't reach is refused at Start.
+			var v6 = new Client("::1", session.Port);
+			Assert.False(v6.Start());
+			Assert.Equal(ClientState.Disconnect, v6.State);
 		}
 		using (var session = new Session())
 		{

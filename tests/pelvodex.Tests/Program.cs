@@ -40,6 +40,8 @@ static class Program
 			frames++;
 		}
 		Console.WriteLine("frames={0} updated={1} active={2} initialized={3}", frames, scene.Updated, Core.IsWindowActive, Core.IsInitialized);
+		// With no roots set, files are looked up beside the program.
+		Console.WriteLine("default root serves pelvodex.dll: {0}", FileManager.Exists("pelvodex.dll"));
 	}
 
 	static void FinalizeCore()

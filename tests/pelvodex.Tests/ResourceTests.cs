@@ -33,6 +33,7 @@ public class ResourceTests
 		Assert.Equal(0u, Pixel(info, 0, 0));
 		editable.Unlock();
 		Assert.Null(GraphicsManager.CreateTexture("junk.png"));
+		Assert.Null(GraphicsManager.CreateEditableTexture("junk.png"));
 		Assert.Null(GraphicsManager.CreateTexture("missing.png"));
 		Assert.Null(GraphicsManager.CreateEditableTexture("missing.png"));
 	}
@@ -107,6 +108,8 @@ public class ResourceTests
 		Assert.Equal(-1, sound.Play(false));
 		SoundManager.OutputStatic = true;
 		Assert.Null(SoundManager.CreateStaticSound("missing.wav", 2, 1));
+		// Given no data, the native side reads the file by its path.
+		Assert.NotNull(SoundManager.CreateStaticSound(Path.Combine(dir, "se.wav"), null, 1, 1));
 
 		// A one-second wave (8000 bytes a second) played once gives its layer back after its length.
 		var wave = new System.Collections.Generic.List<byte>();
@@ -129,9 +132,10 @@ public class ResourceTests
 	public void StreamSoundVolumeFollowsTheMasterVolumes()
 	{
 		Engine.Start();
-		Engine.Files("bgm.ogg");
+		string dir = Engine.Files("bgm.ogg");
 		var sound = SoundManager.CreateStreamSound("bgm.ogg", 0.5f);
 		var native = Stand.LiveObjects<Stand.StreamSoundObject>()[0];
+		Assert.NotNull(SoundManager.CreateStreamSound(Path.Combine(dir, "bgm.ogg"), null, 1));
 		Assert.Equal(50f, native.Volume);
 
 		SoundManager.MasterVolume = 0.5f;

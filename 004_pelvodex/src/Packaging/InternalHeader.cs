@@ -69,12 +69,12 @@ namespace pelvodex.Packaging
 		/// </summary>
 		public InternalHeader(uint size, uint offset, string fileName)
 		{
-			this.FileNameLength = (uint)Encoding.UTF8.GetByteCount(fileName);
 			this.Size = size;
 			this.Offset = offset;
 			// The stored and later written name is lowercased; for example "Data/A.png" becomes
-			// "data/a.png", 10 bytes, giving HeaderSize 22.
+			// "data/a.png", 10 bytes, giving HeaderSize 22. The length is that of the lowercased name.
 			this.FileName = fileName.ToLower();
+			this.FileNameLength = (uint)Encoding.UTF8.GetByteCount(this.FileName);
 			this.HeaderSize = 12 + this.FileNameLength;
 		}
 

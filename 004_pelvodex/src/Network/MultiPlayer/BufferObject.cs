@@ -43,7 +43,7 @@ namespace pelvodex.Network.MultiPlayer
                 }
                 else
                 {
-                    generatedBufferCount++;
+                    System.Threading.Interlocked.Increment(ref generatedBufferCount);
                     returnValue = new BufferObject();
                 }
                 returnValue.is_in_manager = false;

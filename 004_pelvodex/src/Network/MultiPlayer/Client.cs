@@ -105,7 +105,7 @@ namespace pelvodex.Network.MultiPlayer
 					if( ip == false )
 					{
 						IPHostEntry hostEntry = Dns.GetHostEntry( this.ipaddressOrDNS );
-						if( hostEntry.AddressList.Length == 0 )
+						if( !hostEntry.AddressList.Any( addr => addr.AddressFamily == AddressFamily.InterNetwork ) )
 						{
 							return false;
 						}
@@ -541,6 +541,7 @@ namespace pelvodex.Network.MultiPlayer
 						// A refused handshake leaves State at Disconnect, so Update keeps
 						// returning false.
 						this.connectResult	= null;
+						this.socket.Close();
 						this.socket			= null;
 						this.State			= ClientState.Disconnect;
 						
@@ -563,6 +564,7 @@ namespace pelvodex.Network.MultiPlayer
 					// Errors from EndConnect, such as a refused connection, get the same reset as
 					// a failed handshake.
 					this.connectResult	= null;
+					if( this.socket != null ) this.socket.Close();
 					this.socket			= null;
 					this.State = ClientState.Disconnect;
 				}

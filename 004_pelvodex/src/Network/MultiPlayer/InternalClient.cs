@@ -538,9 +538,9 @@ namespace pelvodex.Network.MultiPlayer
         /// <summary>
         /// Every caller holds lockObject. Returns true only for the call that actually cleared the
         /// socket, so the failure paths print their disconnect message once. Each call also queues
-        /// a stop sentinel, which ends SendThread after the buffers already queued. Shutdown and
-        /// Close run only while the socket reports Connected, but the field is set to null in
-        /// either case.
+        /// a stop sentinel, which ends SendThread after the buffers already queued. Shutdown runs
+        /// only while the socket reports Connected; Close runs in either case, and the field is
+        /// set to null.
         /// </summary>
         private bool CloseSocket()
         {
@@ -550,8 +550,8 @@ namespace pelvodex.Network.MultiPlayer
                 if (socket.Connected)
                 {
                     socket.Shutdown(SocketShutdown.Both);
-                    socket.Close();
                 }
+                socket.Close();
                 socket = null;
 
                 return true;
