@@ -49,7 +49,7 @@ namespace pelvodex
         /// <summary>
         /// Confirm if first sync.
         /// </summary>
-        private bool fisrtSync { get; set; } = true;
+        private bool isFirstSync { get; set; } = true;
 
         private int nextMoverID { get; set; } = 0;
         private SortedDictionary<int, Mover> movers { get; set; } = new SortedDictionary<int, Mover>();
@@ -487,7 +487,7 @@ namespace pelvodex
                 var startPos = Vector2D.FromDegree(i * 360 / vertexNum, circle.Radius);
                 var endPos = Vector2D.FromDegree((i + 1) * 360 / vertexNum, circle.Radius);
                 var centerPos = circle.Center;
-                var jPos = new RectF(Vector2D.Zero,
+                var textureCenter = new RectF(Vector2D.Zero,
                                         MathHelper.AsVector2D(texture.Size)).GetCenterPosition(centerPosition) + (centerOffset ?? Vector2D.Zero);
                 parms[i] = new Polygon2DParamater();
                 parms[i].DstUL = centerPos + startPos;
@@ -497,10 +497,10 @@ namespace pelvodex
                 var startVec = startPos.GetRotatedVector(-angle);
                 var endVec = endPos.GetRotatedVector(-angle);
                 var size = scale ?? new Vector2D(1, 1);
-                parms[i].SrcUL = jPos + new Vector2D(startVec.X / size.X, startVec.Y / size.Y);
-                parms[i].SrcUR = jPos + new Vector2D(endVec.X / size.X, endVec.Y / size.Y);
-                parms[i].SrcLL = jPos;
-                parms[i].SrcLR = jPos;
+                parms[i].SrcUL = textureCenter + new Vector2D(startVec.X / size.X, startVec.Y / size.Y);
+                parms[i].SrcUR = textureCenter + new Vector2D(endVec.X / size.X, endVec.Y / size.Y);
+                parms[i].SrcLL = textureCenter;
+                parms[i].SrcLR = textureCenter;
                 parms[i].ColorUL = parms[i].ColorUR = parms[i].ColorLL = parms[i].ColorLR = color ?? Color.White;
                 parms[i].AlphaBlend = alphaBlend;
                 parms[i].IsRepeating = isRepeating ? 1 : 0;
@@ -528,12 +528,12 @@ namespace pelvodex
         {
             if (IsUpdated)
             {
-                if (fisrtSync)
+                if (isFirstSync)
                 {
                     OnFirstSync();
                     if (firstSync != null) firstSync(this);
                     OnFirstUpdate();
-                    fisrtSync = false;
+                    isFirstSync = false;
                 }
                 OnUpdateSync();
             }
@@ -565,9 +565,8 @@ namespace pelvodex
         {
             if (newMovers.Count > 0)
             {
-                foreach (var param in newMovers)
+                foreach (var targetMover in newMovers)
                 {
-                    var targetMover = param;
                     movers.Add(targetMover.Key, targetMover.Value);
                 }
                 newMovers.Clear();
@@ -575,9 +574,8 @@ namespace pelvodex
             if (movers.Count > 0)
             {
                 // A callback may remove movers: a copy is walked, skipping the ones already removed.
-                foreach (var param in movers.ToArray().Where(p => movers.ContainsKey(p.Key)))
+                foreach (var targetMover in movers.ToArray().Where(p => movers.ContainsKey(p.Key)))
                 {
-                    var targetMover = param;
                     if (!targetMover.Value.Update())
                     {
                         moverRemoving.Add(targetMover.Key);

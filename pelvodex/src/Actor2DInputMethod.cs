@@ -217,23 +217,23 @@ namespace pelvodex
 			// 入力中
 			if (Editing)
 			{
-				// offsetUni will hold the x of the first clause being converted; the candidate
+				// candidateX will hold the x of the first clause being converted; the candidate
 				// list is anchored there.
-				int offsetUni = 0;
+				int candidateX = 0;
 				// Candidate rows start one margin below the padded box, whose height is
 				// TextBoxSize.Y + 2 * TextMergin. For example, height 20 and margin 4 give 28 + 4
 				// = 32.
-				int candDraw1 = TextBoxSize.Y + TextMergin * 2 + TextMergin;
+				int candidateY = TextBoxSize.Y + TextMergin * 2 + TextMergin;
 				// Stays false unless a NotConverted or TargetConverted character is found, and the
 				// candidate list is drawn only when it is true.
-				bool offsetUniFlag = false;
+				bool hasCandidateX = false;
 
 				// 現在の文字入力情報を取得
 				if (InputMethod.IsComposing)
 				{
 					// Remembers where the composition starts so the whole string can be drawn over
 					// the per-character rectangles afterwards.
-					int tpos = pos;
+					int compositionX = pos;
 
 					// 入力中の文字に注釈をつける
 					var str = InputMethod.CompositionText;
@@ -247,20 +247,20 @@ namespace pelvodex
 						else if (atts[i] == InputMethodCursorAttribute.Input) { color = ComposingColor; }
 						else if (atts[i] == InputMethodCursorAttribute.NotConverted)
 						{
-							color = ComposingSelectedColor; if (offsetUniFlag == false)
+							color = ComposingSelectedColor; if (hasCandidateX == false)
 							{
 								// Only the first matching character sets the anchor. For example,
 								// with margin 4 and committed text 40 wide, pos is 44; after one
 								// converted character 16 wide, a following target character gives
-								// offsetUni = 60.
-								offsetUni = pos; offsetUniFlag = true;
+								// candidateX = 60.
+								candidateX = pos; hasCandidateX = true;
 							}
 						}
 						else if (atts[i] == InputMethodCursorAttribute.TargetConverted)
 						{
-							color = ComposingSelectedColor; if (offsetUniFlag == false)
+							color = ComposingSelectedColor; if (hasCandidateX == false)
 							{
-								offsetUni = pos; offsetUniFlag = true;
+								candidateX = pos; hasCandidateX = true;
 							}
 						}
 						else { color = ComposingSelectedColor; }
@@ -274,14 +274,13 @@ namespace pelvodex
 						pos += length;
 					}
 
-					int alength = Font.GetTextLength(str);
 					// Drawn after the rectangles so that the characters appear on top of their
 					// highlights.
-					DrawText(new Vector2D(tpos, TextMergin), new Vector2D(), CenterPosition.UpperLeft, InputMethod.CompositionText, FontSize, Color, Font, DrawingPriority);
+					DrawText(new Vector2D(compositionX, TextMergin), new Vector2D(), CenterPosition.UpperLeft, InputMethod.CompositionText, FontSize, Color, Font, DrawingPriority);
 				}
 
 				// 変換候補一覧の描写
-				if (InputMethod.IsOpenedCandidate() && offsetUniFlag)
+				if (InputMethod.IsOpenedCandidate() && hasCandidateX)
 				{
 					// Shows a window from one entry before the selection to four after it, with
 					// the end exclusive.
@@ -314,17 +313,17 @@ namespace pelvodex
 						// Labels are 1-based and zero-padded to three digits, so index 0 shows as
 						// "001 : ".
 						string indexStr = (i + 1).ToString("000") + " : ";
-						// The label width is subtracted from offsetUni, so the label sits left of
+						// The label width is subtracted from candidateX, so the label sits left of
 						// the anchor and the candidate text starts near the converting clause.
 						int indexWidth = Font.GetTextLength(indexStr);
 
 						// 現在は描画位置が正しくないので、無理やりにずらす。
-						DrawRectangle(new Vector2D(offsetUni - indexWidth, candDraw1), new Vector2D(), CenterPosition.UpperLeft, 0.0f, new Vector2D(1, 1), new RectF(0, 0, max + indexWidth, TextBoxSize.Y + TextMergin * 2), null, new Color[] { color, color, color, color }, AlphaBlend.Blend, DrawingPriority);
+						DrawRectangle(new Vector2D(candidateX - indexWidth, candidateY), new Vector2D(), CenterPosition.UpperLeft, 0.0f, new Vector2D(1, 1), new RectF(0, 0, max + indexWidth, TextBoxSize.Y + TextMergin * 2), null, new Color[] { color, color, color, color }, AlphaBlend.Blend, DrawingPriority);
 
 						var str = InputMethod.GetCandidate(i);
-						DrawText(new Vector2D(offsetUni + TextMergin - indexWidth, candDraw1 + TextMergin), new Vector2D(), CenterPosition.UpperLeft, indexStr + str, FontSize, Color, Font, DrawingPriority);
+						DrawText(new Vector2D(candidateX + TextMergin - indexWidth, candidateY + TextMergin), new Vector2D(), CenterPosition.UpperLeft, indexStr + str, FontSize, Color, Font, DrawingPriority);
 						// Rows step down by the font size plus two margins.
-						candDraw1 += Font.FontSize + TextMergin * 2;
+						candidateY += Font.FontSize + TextMergin * 2;
 					}
 				}
 			}

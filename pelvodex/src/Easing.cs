@@ -12,13 +12,12 @@ namespace pelvodex
 		/// <returns></returns>
 		public static float[] GetEasingFunction(float a1, float a2)
 		{
-			float wa1 = (float)Math.Tan((45.0 - a1) / 180.0 * Math.PI);
-			float wa2 = (float)Math.Tan((45.0 - a2) / 180.0 * Math.PI);
-			float w1 = wa1;
-			float w2 = wa2 - wa1 - (1.0f - w1) * 2.0f;
-			float w0 = (wa2 - wa1 - w2 * 3.0f) / 2.0f;
+			float startSlope = (float)Math.Tan((45.0 - a1) / 180.0 * Math.PI);
+			float endSlope = (float)Math.Tan((45.0 - a2) / 180.0 * Math.PI);
+			float cubic = endSlope - startSlope - (1.0f - startSlope) * 2.0f;
+			float quadratic = (endSlope - startSlope - cubic * 3.0f) / 2.0f;
 
-			return new float[] { w2, w0, w1 };
+			return new float[] { cubic, quadratic, startSlope };
 		}
 
 		/// <summary>
@@ -45,19 +44,19 @@ namespace pelvodex
 		{
 			if (count == max) return lastValue;
 
-			float jc = (float)(count) / max;
-			float jlc = (float)(count - 1) / max;
+			float rate = (float)(count) / max;
+			float lastRate = (float)(count - 1) / max;
 
-			float ajc = jc * jc;
-			float ajlc = jlc * jlc;
+			float rateSquared = rate * rate;
+			float lastRateSquared = lastRate * lastRate;
 
-			float ajjc = ajc * jc;
-			float ajjlc = ajlc * jlc;
+			float rateCubed = rateSquared * rate;
+			float lastRateCubed = lastRateSquared * lastRate;
 
-			float value2 = easing[0] * ajjc + easing[1] * ajc + easing[2] * jc;
-			float last2 = easing[0] * ajjlc + easing[1] * ajlc + easing[2] * jlc;
+			float eased = easing[0] * rateCubed + easing[1] * rateSquared + easing[2] * rate;
+			float lastEased = easing[0] * lastRateCubed + easing[1] * lastRateSquared + easing[2] * lastRate;
 
-			return (lastValue - value) / (1 - last2) * (value2 - last2) + value;
+			return (lastValue - value) / (1 - lastEased) * (eased - lastEased) + value;
 		}
 
 		/// <summary>
@@ -73,21 +72,21 @@ namespace pelvodex
 		{
 			if (count == max) return lastValue;
 
-			float jc = (float)(count) / max;
-			float jlc = (float)(count - 1) / max;
+			float rate = (float)(count) / max;
+			float lastRate = (float)(count - 1) / max;
 
-			float ajc = jc * jc;
-			float ajlc = jlc * jlc;
+			float rateSquared = rate * rate;
+			float lastRateSquared = lastRate * lastRate;
 
-			float ajjc = ajc * jc;
-			float ajjlc = ajlc * jlc;
+			float rateCubed = rateSquared * rate;
+			float lastRateCubed = lastRateSquared * lastRate;
 
-			float value2 = easing[0] * ajjc + easing[1] * ajc + easing[2] * jc;
-			float last2 = easing[0] * ajjlc + easing[1] * ajlc + easing[2] * jlc;
+			float eased = easing[0] * rateCubed + easing[1] * rateSquared + easing[2] * rate;
+			float lastEased = easing[0] * lastRateCubed + easing[1] * lastRateSquared + easing[2] * lastRate;
 
 			Vector2D ret;
-			ret.X = (lastValue.X - value.X) / (1 - last2) * (value2 - last2) + value.X;
-			ret.Y = (lastValue.Y - value.Y) / (1 - last2) * (value2 - last2) + value.Y;
+			ret.X = (lastValue.X - value.X) / (1 - lastEased) * (eased - lastEased) + value.X;
+			ret.Y = (lastValue.Y - value.Y) / (1 - lastEased) * (eased - lastEased) + value.Y;
 
 			return ret;
 		}

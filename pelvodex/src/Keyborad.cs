@@ -13,8 +13,8 @@ namespace pelvodex
 #region static
 		private const double DoubleClickTime = 0.5;
 		private static pelvodex.swig.Keyboard keyboard = null;
-		private static bool[] keyStates0 = new bool[256];
-		private static bool[] keyStates1 = new bool[256];
+		private static bool[] previousKeyStates = new bool[256];
+		private static bool[] currentKeyStates = new bool[256];
 		private static bool[] keyDoubleClicked = new bool[256];
 		/// <summary>
 		/// Frames left in each key's double-press window; zero means no recent press.
@@ -28,12 +28,12 @@ namespace pelvodex
 		/// numeric values.
 		/// </summary>
 		static Keyborad() {
-			Array a = Enum.GetValues(typeof(KeyCode));
-			keyCodeValues = new KeyCode[a.Length];
-			swigKeyCodeValues = new pelvodex.swig.KeyCode[a.Length];
-			for(int i = 0; i < a.Length; i++) {
-				keyCodeValues[i] = (KeyCode)a.GetValue(i);
-				swigKeyCodeValues[i] = (pelvodex.swig.KeyCode)a.GetValue(i);
+			Array values = Enum.GetValues(typeof(KeyCode));
+			keyCodeValues = new KeyCode[values.Length];
+			swigKeyCodeValues = new pelvodex.swig.KeyCode[values.Length];
+			for(int i = 0; i < values.Length; i++) {
+				keyCodeValues[i] = (KeyCode)values.GetValue(i);
+				swigKeyCodeValues[i] = (pelvodex.swig.KeyCode)values.GetValue(i);
 			}
 		}
 
@@ -65,16 +65,16 @@ namespace pelvodex
 
 			// Copying before reading keeps last frame's snapshot, which GetState needs to tell a
 			// push from a hold.
-			keyStates1.CopyTo(keyStates0, 0);
+			currentKeyStates.CopyTo(previousKeyStates, 0);
 			if (keyboard != null)
 			{
 				for (int i = 0; i < keyCodeValues.Length; i++) {
-					keyStates1[(int)swigKeyCodeValues[i]] = keyboard.GetKeyData(swigKeyCodeValues[i]) && Core.IsWindowActive;
+					currentKeyStates[(int)swigKeyCodeValues[i]] = keyboard.GetKeyData(swigKeyCodeValues[i]) && Core.IsWindowActive;
 				}
 			}
 			else {
 				for(int i = 0; i < keyCodeValues.Length; i++) {
-					keyStates1[(int)swigKeyCodeValues[i]] = false;
+					currentKeyStates[(int)swigKeyCodeValues[i]] = false;
 				}
 			}
 
@@ -96,18 +96,17 @@ namespace pelvodex
 		/// </summary>
 		public static KeyState GetState(KeyCode keyCode)
 		{
-			if (keyStates0[(byte)keyCode] && keyStates1[(byte)keyCode])	 return KeyState.Hold;
-			if (!keyStates0[(byte)keyCode] && keyStates1[(byte)keyCode]) return KeyState.Push;
-			if (keyStates0[(byte)keyCode] && !keyStates1[(byte)keyCode]) return KeyState.Pull;
-			if (!keyStates0[(byte)keyCode] && !keyStates1[(byte)keyCode])return KeyState.Free;
+			if (previousKeyStates[(byte)keyCode] && currentKeyStates[(byte)keyCode])	 return KeyState.Hold;
+			if (!previousKeyStates[(byte)keyCode] && currentKeyStates[(byte)keyCode]) return KeyState.Push;
+			if (previousKeyStates[(byte)keyCode] && !currentKeyStates[(byte)keyCode]) return KeyState.Pull;
+			if (!previousKeyStates[(byte)keyCode] && !currentKeyStates[(byte)keyCode])return KeyState.Free;
 
 			throw new Exception();
 		}
 
 		public static bool DoubleClicked(KeyCode keyCode)
 		{
-			var ret = keyDoubleClicked[(byte)keyCode];
-			return ret;
+			return keyDoubleClicked[(byte)keyCode];
 		}
 	}
 }

@@ -6,8 +6,8 @@ namespace pelvodex
 	{
 		private const double DoubleClickTime = 0.25;
 
-		private static bool[] mouseStates0 = new bool[3];
-		private static bool[] mouseStates1 = new bool[3];
+		private static bool[] previousMouseStates = new bool[3];
+		private static bool[] currentMouseStates = new bool[3];
 		private static int beforeLeftClicked = 0;
 		private static int beforeRightClicked = 0;
 		private static pelvodex.swig.Mouse mouse = null;
@@ -22,8 +22,8 @@ namespace pelvodex
 			mouse = pelvodex.swig.Mouse.Create(core);
 			for (int i = 0; i < 3; i++)
 			{
-				mouseStates0[i] = false;
-				mouseStates1[i] = false;
+				previousMouseStates[i] = false;
+				currentMouseStates[i] = false;
 			}
 		}
 
@@ -60,10 +60,10 @@ namespace pelvodex
 				mousePosition.Y = mouse.GetPositionY();
 				WheelRotate = mouse.GetWheelRotate();
 
-				mouseStates1.CopyTo(mouseStates0, 0);
-				mouseStates1[0] = IsPressed(mouse.GetStateL()) && Core.IsWindowActive;
-				mouseStates1[1] = IsPressed(mouse.GetStateW()) && Core.IsWindowActive;
-				mouseStates1[2] = IsPressed(mouse.GetStateR()) && Core.IsWindowActive;
+				currentMouseStates.CopyTo(previousMouseStates, 0);
+				currentMouseStates[0] = IsPressed(mouse.GetStateL()) && Core.IsWindowActive;
+				currentMouseStates[1] = IsPressed(mouse.GetStateW()) && Core.IsWindowActive;
+				currentMouseStates[2] = IsPressed(mouse.GetStateR()) && Core.IsWindowActive;
 			}
 
 			if (LeftState == MouseState.Push)
@@ -97,8 +97,8 @@ namespace pelvodex
 
 		private static MouseState GetState(int index)
 		{
-			bool before = mouseStates0[index];
-			bool now = mouseStates1[index];
+			bool before = previousMouseStates[index];
+			bool now = currentMouseStates[index];
 			if (before && now) return MouseState.Hold;
 			if (!before && now) return MouseState.Push;
 			if (before && !now) return MouseState.Pull;

@@ -136,15 +136,13 @@ namespace pelvodex
 			{
 				foreach (Actor2D actor in actors[i])
 				{
-					var a = actor;
-					a.BeVanished();
+					actor.BeVanished();
 				}
 			}
 
 			foreach (Actor2D disableActor in disableActors)
 			{
-				var a = disableActor;
-				a.BeVanished();
+				disableActor.BeVanished();
 			}
 
 			while (newActors.Count > 0) { newActors.Dequeue().BeVanished(); }
@@ -164,16 +162,14 @@ namespace pelvodex
 			{
 				foreach (Actor2D actor in actors[i])
 				{
-					var a = actor;
-					a.Release();
+					actor.Release();
 				}
 				actors[i].Clear();
 			}
 
 			foreach (Actor2D disableActor in disableActors)
 			{
-				var a = disableActor;
-				a.Release();
+				disableActor.Release();
 			}
 
 			while (newActors.Count > 0) { newActors.Dequeue().Release(); }
@@ -212,20 +208,16 @@ namespace pelvodex
 			if (!SceneManager.Drawing) { return; }
 			if (!IsShown) { return; }
 
-			Vector2D temp;
-			temp.X = position.X;
-			temp.Y = position.Y;
+			Vector2D actualSize = new Vector2D(src.Width * scale.X, src.Height * scale.Y);
 
-			Vector2D tempSize = new Vector2D(src.Width * scale.X, src.Height * scale.Y);
-
-			if (!ChangeDrawValues(ref temp, ref drawingPriority, tempSize))
+			if (!ChangeDrawValues(ref position, ref drawingPriority, actualSize))
 			{
 				return;
 			}
 
 			SpriteRendererRectangleParamater sr = new SpriteRendererRectangleParamater
 			{
-				Position = temp,
+				Position = position,
 				CenterOffset = centerOffset,
 				CenterPosition = centerPosition,
 				Scale = scale,
@@ -273,20 +265,16 @@ namespace pelvodex
 			if (!SceneManager.Drawing) { return; }
 			if (!IsShown) { return; }
 
-			Vector2D temp;
-			temp.X = position.X;
-			temp.Y = position.Y;
+			Vector2D actualSize = new Vector2D(src.Width * scale.X, src.Height * scale.Y);
 
-			Vector2D tempSize = new Vector2D(src.Width * scale.X, src.Height * scale.Y);
-
-			if (!ChangeDrawValues(ref temp, ref drawingPriority, tempSize))
+			if (!ChangeDrawValues(ref position, ref drawingPriority, actualSize))
 			{
 				return;
 			}
 
 			SpriteRendererRectangleParamaterEx1 sr = new SpriteRendererRectangleParamaterEx1
 			{
-				Position = temp,
+				Position = position,
 				CenterOffset = centerOffset,
 				CenterPosition = centerPosition,
 				Scale = scale,
@@ -369,10 +357,10 @@ namespace pelvodex
 			p.IsRepeating = 1;
 			p.AlphaBlend = alphaBlend;
 
-			var v = new Vector2D[] { Vector2D.Zero, new Vector2D(source.Width, 0f), new Vector2D(0f, source.Height), source.Size };
+			var corners = new Vector2D[] { Vector2D.Zero, new Vector2D(source.Width, 0f), new Vector2D(0f, source.Height), source.Size };
 
-			var srcv = v.Select(x => source.Position + x).ToArray();
-			var dstv = v.Select(x => x - center).Select(x => new Vector2D(x.X * scale.Value.X, x.Y * scale.Value.Y)).Select(x => x.GetRotatedVector(angle) + position).ToArray();
+			var srcv = corners.Select(x => source.Position + x).ToArray();
+			var dstv = corners.Select(x => x - center).Select(x => new Vector2D(x.X * scale.Value.X, x.Y * scale.Value.Y)).Select(x => x.GetRotatedVector(angle) + position).ToArray();
 
 			p.DstUL = dstv[0];
 			p.DstUR = dstv[1];
@@ -423,20 +411,16 @@ namespace pelvodex
 			if (!SceneManager.Drawing) { return; }
 			if (!IsShown) { return; }
 
-			Vector2D temp;
-			temp.X = position.X;
-			temp.Y = position.Y;
+			Vector2D actualSize = new Vector2D(fontSize * 2 * text.Length, fontSize * 2);
 
-			Vector2D tempSize = new Vector2D(fontSize * 2 * text.Length, fontSize * 2);
-
-			if (!ChangeDrawValues(ref temp, ref drawingPriority, tempSize))
+			if (!ChangeDrawValues(ref position, ref drawingPriority, actualSize))
 			{
 				return;
 			}
 
 			SpriteRendererTextParamater sr = new SpriteRendererTextParamater
 			{
-				Position = temp,
+				Position = position,
 				CenterOffset = centerOffset,
 				CenterPosition = centerPosition,
 				FontSize = fontSize,
@@ -595,24 +579,24 @@ namespace pelvodex
 			Polygon2DParamater[] polygons = new Polygon2DParamater[vertexNum];
 			for (int i = 0; i < vertexNum; ++i)
 			{
-				Vector2D vector = Vector2D.FromDegree(i * 360 / vertexNum, circle.Radius);
-				Vector2D vector2 = Vector2D.FromDegree((i + 1) * 360 / vertexNum, circle.Radius);
+				Vector2D startPos = Vector2D.FromDegree(i * 360 / vertexNum, circle.Radius);
+				Vector2D endPos = Vector2D.FromDegree((i + 1) * 360 / vertexNum, circle.Radius);
 
 				Vector2D center = circle.Center;
 
 				Vector2D textureCenter = new RectF(Vector2D.Zero, texture != null ? texture.Size.AsVector2D() : Vector2D.Zero).GetCenterPosition(centerPosition) + (centerOffset ?? Vector2D.Zero);
 				polygons[i] = new Polygon2DParamater();
-				polygons[i].DstUL = center + vector;
-				polygons[i].DstUR = center + vector2;
+				polygons[i].DstUL = center + startPos;
+				polygons[i].DstUR = center + endPos;
 				polygons[i].DstLL = center;
 				polygons[i].DstLR = center;
 
-				Vector2D texVec = vector.GetRotatedVector(-angle);
-				Vector2D texVec2 = vector2.GetRotatedVector(-angle);
+				Vector2D startVec = startPos.GetRotatedVector(-angle);
+				Vector2D endVec = endPos.GetRotatedVector(-angle);
 				Vector2D scaleV = scale ?? new Vector2D(1f);
 
-				polygons[i].SrcUL = textureCenter + new Vector2D(texVec.X / scaleV.X, texVec.Y / scaleV.Y);
-				polygons[i].SrcUR = textureCenter + new Vector2D(texVec2.X / scaleV.X, texVec2.Y / scaleV.Y);
+				polygons[i].SrcUL = textureCenter + new Vector2D(startVec.X / scaleV.X, startVec.Y / scaleV.Y);
+				polygons[i].SrcUR = textureCenter + new Vector2D(endVec.X / scaleV.X, endVec.Y / scaleV.Y);
 				polygons[i].SrcLL = textureCenter;
 				polygons[i].SrcLR = textureCenter;
 
@@ -721,20 +705,20 @@ namespace pelvodex
 			float centerX = position.X - viewpointForcus.X;
 			float centerY = position.Y - viewpointForcus.Y;
 
-			float temp_x = centerX * viewpointMagnification + viewpointOffset.X;
-			float temp_y = centerY * viewpointMagnification + viewpointOffset.Y;
+			float screenX = centerX * viewpointMagnification + viewpointOffset.X;
+			float screenY = centerY * viewpointMagnification + viewpointOffset.Y;
 
-			float temp_width = size.X * viewpointMagnification;
-			float temp_height = size.Y * viewpointMagnification;
+			float screenWidth = size.X * viewpointMagnification;
+			float screenHeight = size.Y * viewpointMagnification;
 
-			if (temp_x + temp_width < 0) { return false; }
-			else if (temp_y + temp_height < 0) { return false; }
-			else if (temp_x - temp_width > viewpointTarget.Width) { return false; }
-			else if (temp_y - temp_height > viewpointTarget.Height) { return false; }
+			if (screenX + screenWidth < 0) { return false; }
+			else if (screenY + screenHeight < 0) { return false; }
+			else if (screenX - screenWidth > viewpointTarget.Width) { return false; }
+			else if (screenY - screenHeight > viewpointTarget.Height) { return false; }
 			else
 			{
-				position.X = temp_x;
-				position.Y = temp_y;
+				position.X = screenX;
+				position.Y = screenY;
 				return true;
 			}
 		}
@@ -878,17 +862,16 @@ namespace pelvodex
 		{
 			spriteRenderer.ResetCache();
 
-			Actor2D actor;
 			//追加要素の調整
 			while (newActors.Count > 0)
 			{
-				actor = newActors.Dequeue();
+				Actor2D actor = newActors.Dequeue();
 				actors[actor.Priority].AddLast(actor);
 			}
 
 			while (changedActors.Count > 0)
 			{
-				actor = changedActors.Dequeue();
+				Actor2D actor = changedActors.Dequeue();
 				if (actor.enable != actor.enableBefore)
 				{
 					if (actor.enableBefore) { actors[actor.Priority].Remove(actor); }
@@ -930,9 +913,8 @@ namespace pelvodex
 
 				for (int i = 0; i < 256; ++i)
 				{
-					foreach (Actor2D actor1 in actors[i])
+					foreach (Actor2D actor in actors[i])
 					{
-						actor = actor1;
 						if (!actor.IsAlive) { continue; }
 						actor.InternalUpdateSync();
 					}
@@ -948,9 +930,8 @@ namespace pelvodex
 				{
 					foreach (Actor2D actor in actors[i])
 					{
-						var a = actor;
-						if (!a.IsAlive) { continue; }
-						a.InternalUpdate();
+						if (!actor.IsAlive) { continue; }
+						actor.InternalUpdate();
 					}
 				}
 			}
@@ -978,9 +959,8 @@ namespace pelvodex
 				{
 					foreach (Actor2D actor in actors[i])
 					{
-						var a = actor;
-						if (!a.IsAlive) { continue; }
-						a.InternalDraw();
+						if (!actor.IsAlive) { continue; }
+						actor.InternalDraw();
 					}
 				}
 			}

@@ -51,7 +51,7 @@ namespace pelvodex
 			while (newScenes.Count > 0)
 			{
 				Scene scene = newScenes.Dequeue();
-				scenes[(int)scene.Priority].AddLast(scene);
+				scenes[scene.Priority].AddLast(scene);
 			}
 			for (int i = 0; i < 256; i++)
 			{
@@ -65,10 +65,10 @@ namespace pelvodex
 					}
 					else
 					{
-						LinkedListNode<Scene> temp = scene.Next;
+						LinkedListNode<Scene> next = scene.Next;
 						scene.Value.Destroy();
 						scenes[i].Remove(scene);
-						scene = temp;
+						scene = next;
 					}
 				}
 			}
@@ -128,10 +128,10 @@ namespace pelvodex
 					}
 					else
 					{
-						LinkedListNode<Scene> temp = scene.Next;
+						LinkedListNode<Scene> next = scene.Next;
 						scene.Value.Destroy();
 						scenes[i].Remove(scene);
-						scene = temp;
+						scene = next;
 					}
 				}
 			}
