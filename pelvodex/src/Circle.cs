@@ -7,13 +7,11 @@ namespace pelvodex
 
 		public Circle(float centerX, float centerY, float radius)
 		{
-			this = default(Circle);
 			Center = new Vector2D(centerX, centerY);
 			Radius = radius;
 		}
 		public Circle(Vector2D center, float radius)
 		{
-			this = default(Circle);
 			Center = center;
 			Radius = radius;
 		}

@@ -271,9 +271,9 @@ namespace pelvodex
             // Anything still tracked at this point counts as a leak; with three objects left the
             // message reads "Object exists.(3)", and the throw leaves the native core and callback
             // handles alive.
-            if (Collector.WeakObjectCount != 0) throw new Exception($"WeakObject exists.({Collector.WeakObjectCount.ToString()})");
+            if (Collector.WeakObjectCount != 0) throw new Exception($"WeakObject exists.({Collector.WeakObjectCount})");
 
-            if (Collector.Count != 0) throw new Exception($"Object exists.({Collector.Count.ToString()})");
+            if (Collector.Count != 0) throw new Exception($"Object exists.({Collector.Count})");
 
             // The native core is destroyed before the handles are freed, so no callback can fire
             // into a released delegate.
@@ -314,9 +314,9 @@ namespace pelvodex
 
             // When this is false, pacing, FPS measurement, input and sound are all skipped, and
             // the caller should not run Update.
-            var flag = InternalCore.DoEvent();
+            var needsUpdate = InternalCore.DoEvent();
 
-            if (flag)
+            if (needsUpdate)
             {
                 // Pacing uses any time added by InsertTime, and the FPS reading is taken right
                 // after it.
@@ -336,7 +336,7 @@ namespace pelvodex
                 SoundManager.Update();
             }
 
-            return flag;
+            return needsUpdate;
         }
 
         public static void InsertTime(int insertedTime)
@@ -449,14 +449,14 @@ namespace pelvodex
         private static void LoadFile([MarshalAs(UnmanagedType.LPWStr)]string filename, out System.IntPtr buffer, out int size, out System.IntPtr userData)
         {
             if (!FileManager.Exists(filename)) { buffer = System.IntPtr.Zero; size = 0; userData = IntPtr.Zero; return; }
-            var b = FileManager.ReadAllBytes(filename);
+            var bytes = FileManager.ReadAllBytes(filename);
 
-            if (b == null) { buffer = System.IntPtr.Zero; size = 0; userData = IntPtr.Zero; return; }
-            var h = System.Runtime.InteropServices.GCHandle.Alloc(b, System.Runtime.InteropServices.GCHandleType.Pinned);
+            if (bytes == null) { buffer = System.IntPtr.Zero; size = 0; userData = IntPtr.Zero; return; }
+            var handle = System.Runtime.InteropServices.GCHandle.Alloc(bytes, System.Runtime.InteropServices.GCHandleType.Pinned);
 
-            buffer = h.AddrOfPinnedObject();
-            size = b.Length;
-            userData = GCHandle.ToIntPtr(h);
+            buffer = handle.AddrOfPinnedObject();
+            size = bytes.Length;
+            userData = GCHandle.ToIntPtr(handle);
         }
 
         private static void ReleaseFile(System.IntPtr buffer, int size, System.IntPtr userData)

@@ -36,10 +36,10 @@ namespace pelvodex
 
                     fixed (byte* p = &data[0])
                     {
-                        var effect_ = pelvodex.swig.Effect.Create(Manager, filepath, (IntPtr)p, data.Length);
-                        if (effect_ != null)
+                        var nativeEffect = pelvodex.swig.Effect.Create(Manager, filepath, (IntPtr)p, data.Length);
+                        if (nativeEffect != null)
                         {
-                            return new Effect(effect_);
+                            return new Effect(nativeEffect);
                         }
                     }
                 }

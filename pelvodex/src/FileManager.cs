@@ -198,18 +198,18 @@ namespace pelvodex {
                         // パックファイルに入っているか調べる
                         var topPackFileUri = GetParentTopPackFilePath(uriAndKey.URI);
                         // 小文字にして保存
-                        var path2 = topPackFileUri.LocalPath.ToLower();
+                        var topPackFilePath = topPackFileUri.LocalPath.ToLower();
                         // "最後までパックして扱うファイルからの相対パス/目的パス"
                         var relativePath = topPackFileUri.MakeRelativeUri(uriAndKey.URI).ToString();
                         // "目的パス"を出している
-                        relativePath = relativePath.Substring(packFileContainer[path2].Name.Length + 1);
+                        relativePath = relativePath.Substring(packFileContainer[topPackFilePath].Name.Length + 1);
 
                         // 確認
-                        if (packFileContainer[path2].HaveFile(relativePath))
+                        if (packFileContainer[topPackFilePath].HaveFile(relativePath))
                             return true;
 
 
-                        ignores.AddRange(packFileContainer[path2].TopHeader.GetIgnorefiles().Select(igPath => new Uri(topPackFileUri, igPath)));
+                        ignores.AddRange(packFileContainer[topPackFilePath].TopHeader.GetIgnorefiles().Select(igPath => new Uri(topPackFileUri, igPath)));
                     }
                     else if (File.Exists(uriAndKey.URI.LocalPath)) {
                         return true;
@@ -320,22 +320,22 @@ namespace pelvodex {
                         // パックファイルに入っているか調べる
                         var topPackFileUri = GetParentTopPackFilePath(uriAndKey.URI);
                         // 小文字にして保存
-                        var path2 = topPackFileUri.LocalPath.ToLower();
+                        var topPackFilePath = topPackFileUri.LocalPath.ToLower();
                         // "最後までパックして扱うファイルからの相対パス/目的パス"
                         var relativePath = topPackFileUri.MakeRelativeUri(uriAndKey.URI).ToString();
                         // "目的パス"を出している
-                        relativePath = relativePath.Substring(packFileContainer[path2].Name.Length + 1);
+                        relativePath = relativePath.Substring(packFileContainer[topPackFilePath].Name.Length + 1);
 
                         // 確認
-                        if (packFileContainer[path2].HaveFile(relativePath)) {
+                        if (packFileContainer[topPackFilePath].HaveFile(relativePath)) {
                             // 保持している階層構造情報を得る
-                            InternalHeader info = packFileContainer[path2].InternalFileInfo(relativePath);
+                            InternalHeader info = packFileContainer[topPackFilePath].InternalFileInfo(relativePath);
                             // 読み取って返す
                             stream = new FileStream(topPackFileUri, info.Offset, info.Size, uriAndKey.Key);
                             return true;
                         }
 
-                        ignores.AddRange(packFileContainer[path2].TopHeader.GetIgnorefiles().Select(igPath => new Uri(topPackFileUri, igPath)));
+                        ignores.AddRange(packFileContainer[topPackFilePath].TopHeader.GetIgnorefiles().Select(igPath => new Uri(topPackFileUri, igPath)));
                     }
                     else {
                         if (File.Exists(uriAndKey.URI.LocalPath)) {
@@ -397,24 +397,24 @@ namespace pelvodex {
             var ignoreUri = new List<Uri>();
             // パックファイルの判定に「/」が必要なので加えておく。「//」になっても
             // CreateUriでURIにする過程で「/」に置き換わる
-            foreach (var uriAndKey in CreateUriAndKey(path.AddLastDirectorySeparator()).Where(_ =>
-                ignoreUri.TrueForAll(igUri => !igUri.IsEqualOrAncestor(_.URI)))) {
+            foreach (var uriAndKey in CreateUriAndKey(path.AddLastDirectorySeparator()).Where(candidate =>
+                ignoreUri.TrueForAll(igUri => !igUri.IsEqualOrAncestor(candidate.URI)))) {
 
                 if (ConsistOfPackFile(uriAndKey.URI)) {
                     // パックファイルの親となるディレクトリまでのURIを得る
                     var topPackFileUri = GetParentTopPackFilePath(uriAndKey.URI);
                     // 小文字にして保存
-                    var uri = topPackFileUri.LocalPath.ToLower();
+                    var topPackFilePath = topPackFileUri.LocalPath.ToLower();
                     // そこから最後のパックファイルまでのPATHを得る
-                    if (packFileContainer.ContainsKey(uri)) {
+                    if (packFileContainer.ContainsKey(topPackFilePath)) {
                         // "サブディレクトリの初め/~.pack/後ろ~の部分"
                         var relativePath = topPackFileUri.MakeRelativeUri(uriAndKey.URI).ToString();
                         // さらに無駄になったディレクトリを削除している
-                        relativePath = relativePath.Substring(packFileContainer[uri].Name.Length + 1);
+                        relativePath = relativePath.Substring(packFileContainer[topPackFilePath].Name.Length + 1);
                         // パックされた中から対応するファイルをサーチする
-                        result.AddRange(packFileContainer[uri].EnumerateFiles(relativePath, searchPattern, searchOption));
+                        result.AddRange(packFileContainer[topPackFilePath].EnumerateFiles(relativePath, searchPattern, searchOption));
                         // 今回見つからなかったサーチ対象を無視リストに追加
-                        ignoreUri.AddRange(packFileContainer[uri].TopHeader.GetIgnorefiles().Select(igPath => new Uri(topPackFileUri, igPath)));
+                        ignoreUri.AddRange(packFileContainer[topPackFilePath].TopHeader.GetIgnorefiles().Select(igPath => new Uri(topPackFileUri, igPath)));
                     }
                 }
                 else {

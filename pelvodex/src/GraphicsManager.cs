@@ -116,13 +116,13 @@ namespace pelvodex
             Texture texture = textures.TryGetValue(filepath);
             if (texture != null) return texture;
 
-            var texture_ = pelvodex.swig.Texture.Create(Native, filepath, data, size);
-            if (texture_ == null) return null;
+            var nativeTexture = pelvodex.swig.Texture.Create(Native, filepath, data, size);
+            if (nativeTexture == null) return null;
 
-            Texture texture__ = new Texture(texture_);
-            textures.Add(filepath, texture__);
+            texture = new Texture(nativeTexture);
+            textures.Add(filepath, texture);
 
-            return texture__;
+            return texture;
         }
 
         /// <summary>
@@ -141,9 +141,9 @@ namespace pelvodex
 
                     fixed (byte* p = &data[0])
                     {
-                        var texture_ = pelvodex.swig.Texture.CreateEditable(Native, (IntPtr)p, data.Length);
-                        if (texture_ == null) return null;
-                        Texture texture = new Texture(texture_);
+                        var nativeTexture = pelvodex.swig.Texture.CreateEditable(Native, (IntPtr)p, data.Length);
+                        if (nativeTexture == null) return null;
+                        Texture texture = new Texture(nativeTexture);
                         texturesNoFileNames.Add(nextID, texture);
                         nextID++;
 
@@ -165,7 +165,7 @@ namespace pelvodex
             unsafe
             {
                 TextureLockInfo textureInfo = new TextureLockInfo();
-                TextureLockInfo textureInfo2 = new TextureLockInfo();
+                TextureLockInfo newTextureInfo = new TextureLockInfo();
 
                 // 読み込み用にロック
                 if (texture.Lock(ref textureInfo) == false)
@@ -174,8 +174,8 @@ namespace pelvodex
                 }
 
                 // 新しい描画用テクスチャを作成
-                Texture new_texture = GraphicsManager.CreateTexture(texture.Size);
-                new_texture.Lock(ref textureInfo2);
+                Texture newTexture = GraphicsManager.CreateTexture(texture.Size);
+                newTexture.Lock(ref newTextureInfo);
 
                 // コピー
                 for (int y = 0; y < textureInfo.Size.Y; y++) 
@@ -183,25 +183,25 @@ namespace pelvodex
                     for (int x = 0; x < textureInfo.Size.X; x++) 
                     {
                         uint* pSrc = (uint*)((byte*)textureInfo.Pixels + textureInfo.Pitch * y + 4 * x);
-                        uint* pTar = (uint*)((byte*)textureInfo2.Pixels + textureInfo2.Pitch * y + 4 * x);
+                        uint* pTar = (uint*)((byte*)newTextureInfo.Pixels + newTextureInfo.Pitch * y + 4 * x);
 
-                        *(int*)pTar = (int)*pSrc;
+                        *pTar = *pSrc;
                     }
                 }
 
                 texture.Unlock();
-                new_texture.Unlock();
+                newTexture.Unlock();
 
-                return new_texture;
+                return newTexture;
             }
         }
 
         public static Texture CreateTexture(Point2D size)
         {
-            var texture_ = pelvodex.swig.Texture.Create(Native, size.X, size.Y);
-            if (texture_ == null) return null;
+            var nativeTexture = pelvodex.swig.Texture.Create(Native, size.X, size.Y);
+            if (nativeTexture == null) return null;
 
-            Texture texture = new Texture(texture_);
+            Texture texture = new Texture(nativeTexture);
             texturesNoFileNames.Add(nextID, texture);
             nextID++;
 
@@ -234,14 +234,14 @@ namespace pelvodex
                 {
                     FontLoader.LoadingFontPath = filepath;
 
-                    var font_ = pelvodex.swig.Font.Create(Native, System.IO.Path.GetFileNameWithoutExtension(filepath),
+                    var nativeFont = pelvodex.swig.Font.Create(Native, System.IO.Path.GetFileNameWithoutExtension(filepath),
                         (IntPtr)p, data.Length);
-                    if (font_ == null) return null;
+                    if (nativeFont == null) return null;
 
-                    Font font__ = new Font(font_);
-                    Collector.RegistWeakObject(font__);
-                    fonts.Add(filepath, font__);
-                    return font__;
+                    font = new Font(nativeFont);
+                    Collector.RegistWeakObject(font);
+                    fonts.Add(filepath, font);
+                    return font;
                 }
             }
         }
@@ -274,39 +274,39 @@ namespace pelvodex
             Model3D model3d = model3ds.TryGetValue(filepath);
             if (model3d != null) return model3d;
 
-            var model3d_ = pelvodex.swig.Model3D.Create(Native, data, size, filepath);
-            if (model3d_ == null) return null;
+            var nativeModel3d = pelvodex.swig.Model3D.Create(Native, data, size, filepath);
+            if (nativeModel3d == null) return null;
 
-            Model3D model3d__ = new Model3D(model3d_);
-            model3ds.Add(filepath, model3d__);
+            model3d = new Model3D(nativeModel3d);
+            model3ds.Add(filepath, model3d);
 
-            return model3d__;
+            return model3d;
         }
 
         public static ModelObject3D CreateModelObject3D(Model3D model)
         {
-            ModelObject3D obj = new ModelObject3D(pelvodex.swig.ModelObject3D.Create(Native, model.SwigObject));
-            Collector.RegistWeakObject(obj);
+            ModelObject3D modelObject = new ModelObject3D(pelvodex.swig.ModelObject3D.Create(Native, model.SwigObject));
+            Collector.RegistWeakObject(modelObject);
 
-            return obj;
+            return modelObject;
         }
 
         public static TerrainObject3D CreateTerrainObject3D()
         {
-            pelvodex.swig.TerrainObject3D obj = pelvodex.swig.TerrainObject3D.Create(Native);
-            TerrainObject3D obj2 = new TerrainObject3D(obj);
-            Collector.RegistWeakObject(obj2);
+            pelvodex.swig.TerrainObject3D nativeTerrain = pelvodex.swig.TerrainObject3D.Create(Native);
+            TerrainObject3D terrain = new TerrainObject3D(nativeTerrain);
+            Collector.RegistWeakObject(terrain);
 
-            return obj2;
+            return terrain;
         }
 
         public static ShallowFogObject3D CreateShallowFogObject3D()
         {
-            pelvodex.swig.ShallowFogObject3D obj = pelvodex.swig.ShallowFogObject3D.Create(Native);
-            var obj2 = new ShallowFogObject3D(obj);
-            Collector.RegistWeakObject(obj2);
+            pelvodex.swig.ShallowFogObject3D nativeFog = pelvodex.swig.ShallowFogObject3D.Create(Native);
+            var fog = new ShallowFogObject3D(nativeFog);
+            Collector.RegistWeakObject(fog);
 
-            return obj2;
+            return fog;
         }
 
         private static void Collect()

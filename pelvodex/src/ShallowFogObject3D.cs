@@ -8,8 +8,8 @@ namespace pelvodex
 
         internal pelvodex.swig.ShallowFogObject3D SwigObject
         {
-            get { return terrain; }
-            private set { terrain = value; }
+            get { return fog; }
+            private set { fog = value; }
         }
 
 		// 高さ
@@ -64,11 +64,11 @@ namespace pelvodex
 				scale = value;
 			}
 		}
-		swig.ShallowFogObject3D terrain;
+		swig.ShallowFogObject3D fog;
 
-		internal ShallowFogObject3D(swig.ShallowFogObject3D terrain)
+		internal ShallowFogObject3D(swig.ShallowFogObject3D fog)
 		{
-            SwigObject = terrain;
+            SwigObject = fog;
 			
 		}
 

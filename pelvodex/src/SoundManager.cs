@@ -209,14 +209,12 @@ namespace pelvodex
 
 
 
-			var ss = staticSounds.ToArray();
-			foreach (var s in ss)
+			foreach (var s in staticSounds.ToArray())
 			{
 				s.Value.Destroy();
 			}
 
-			var st = streamSounds.ToArray();
-			foreach (var s in st)
+			foreach (var s in streamSounds.ToArray())
 			{
 				s.Value.Destroy();
 			}

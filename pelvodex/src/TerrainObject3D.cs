@@ -49,12 +49,12 @@ namespace pelvodex
         {
             var buf = SwigObject.Save();
 
-            var l = buf.GetSize();
-            byte[] result = new byte[l];
+            var size = buf.GetSize();
+            byte[] result = new byte[size];
 
             fixed (byte* p_output = &(result[0]))
             {
-                byte* p = (byte*)(IntPtr)buf.GetData();
+                byte* p = (byte*)buf.GetData();
                 for (int i = 0; i < result.Length; i++)
                 {
                     p_output[i] = p[i];

@@ -104,7 +104,7 @@ namespace pelvodex
 
 			if (size == 4)
 			{
-				uint _color = (uint)color;
+				uint _color = color;
 
 				unsafe
 				{
