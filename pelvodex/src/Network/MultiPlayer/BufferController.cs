@@ -100,8 +100,7 @@ namespace pelvodex.Network.MultiPlayer
             BufferType ret = BufferType.Unknown;
             if (buffer.AvailableSize < sizeof(int)) return ret;
 
-            int i = 0;
-            ret = (BufferType)BitConverter.ToInt32(buffer.Buffer, i);
+            ret = (BufferType)BitConverter.ToInt32(buffer.Buffer, 0);
 
             return ret;
         }

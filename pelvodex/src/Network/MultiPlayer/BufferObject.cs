@@ -29,7 +29,7 @@ namespace pelvodex.Network.MultiPlayer
                 }
             }
 
-            public static bool DoesNotLeek()
+            public static bool DoesNotLeak()
             {
                 return generatedBufferCount == buffers.Count;
             }
@@ -89,11 +89,11 @@ namespace pelvodex.Network.MultiPlayer
         public static BufferObject Create(BufferObject buffer)
         {
             if (buffer == null) return null;
-            BufferObject BufferObject = BufferObjectManager.Pop();
-            buffer.Buffer.CopyTo(BufferObject.Buffer, 0);
-            BufferObject.AvailableSize = buffer.AvailableSize;
-            BufferObject.UserData = buffer.UserData;
-            return BufferObject;
+            BufferObject copy = BufferObjectManager.Pop();
+            buffer.Buffer.CopyTo(copy.Buffer, 0);
+            copy.AvailableSize = buffer.AvailableSize;
+            copy.UserData = buffer.UserData;
+            return copy;
         }
 
         /// <summary>
@@ -115,9 +115,9 @@ namespace pelvodex.Network.MultiPlayer
             UserData = null;
         }
 
-        internal static bool DoesNotLeek()
+        internal static bool DoesNotLeak()
         {
-            return BufferObjectManager.DoesNotLeek();
+            return BufferObjectManager.DoesNotLeak();
         }
     }
 }

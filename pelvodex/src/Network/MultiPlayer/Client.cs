@@ -91,18 +91,18 @@ namespace pelvodex.Network.MultiPlayer
 				{
 					// Only an IPv4 literal is used directly; any other literal goes to DNS, since
 					// the socket is created for InterNetwork only.
-					bool ip = false;
+					bool isIPv4 = false;
 					IPAddress preIP = null;
 					if( IPAddress.TryParse( this.ipaddressOrDNS, out preIP ) )
 					{
 						if( preIP.AddressFamily == AddressFamily.InterNetwork )
 						{
 							this.ipaddress = preIP;
-							ip = true;
+							isIPv4 = true;
 						}
 					}
 
-					if( ip == false )
+					if( isIPv4 == false )
 					{
 						IPHostEntry hostEntry = Dns.GetHostEntry( this.ipaddressOrDNS );
 						if( !hostEntry.AddressList.Any( addr => addr.AddressFamily == AddressFamily.InterNetwork ) )
@@ -159,7 +159,7 @@ namespace pelvodex.Network.MultiPlayer
 			{
 				// Polls the receive queue every millisecond and returns the first message, or null
 				// once the connection drops.
-				System.Func<BufferObject> func = new System.Func<BufferObject>( () =>
+				System.Func<BufferObject> waitForBuffer = new System.Func<BufferObject>( () =>
 				{
 					BufferObject buffer = null;
 					while( this.client.IsConnected == true )
@@ -167,7 +167,7 @@ namespace pelvodex.Network.MultiPlayer
 						System.Threading.Thread.Sleep( 1 );
 						if( this.client.GetReceivedQueueCount() > 0 )
 						{
-							buffer = this.client.PopRecievedQueue();
+							buffer = this.client.PopReceivedQueue();
 							return buffer;
 						}
 					}
@@ -181,7 +181,7 @@ namespace pelvodex.Network.MultiPlayer
 				// Initializeの情報が来たらセットする
 				if( this.ID < 0 && this.client != null )
 				{
-					BufferObject initializeBuffer = func();
+					BufferObject initializeBuffer = waitForBuffer();
 
 					if( initializeBuffer == null )
 					{
@@ -275,7 +275,7 @@ namespace pelvodex.Network.MultiPlayer
 				}
 
 				// データ取得
-				BufferObject recv = this.client.PopRecievedQueue();
+				BufferObject recv = this.client.PopReceivedQueue();
 				Data	receivedPack = BufferController.ResumeData( recv ) as Data;
 				recv.Discard();
 

@@ -63,8 +63,8 @@ namespace pelvodex.Network.MultiPlayer
         private GuardedSuspention<BufferObject> sendQueue = new GuardedSuspention<BufferObject>();
 
         /// <summary>
-        /// Filled by the receive callbacks and by InsertRecievedQueue, and drained by the game
-        /// through PopRecievedQueue.
+        /// Filled by the receive callbacks and by InsertReceivedQueue, and drained by the game
+        /// through PopReceivedQueue.
         /// </summary>
         private ThreadSafeQueue<BufferObject> receiveQueue = new ThreadSafeQueue<BufferObject>();
         
@@ -136,12 +136,12 @@ namespace pelvodex.Network.MultiPlayer
         /// <summary>
         /// Lets other code place a message in the same queue the game reads network messages from.
         /// </summary>
-        public void InsertRecievedQueue(BufferObject buf)
+        public void InsertReceivedQueue(BufferObject buf)
         {
             receiveQueue.Enqueue(buf);
         }
 
-        public BufferObject PopRecievedQueue()
+        public BufferObject PopReceivedQueue()
         {
             return receiveQueue.Dequeue();
         }

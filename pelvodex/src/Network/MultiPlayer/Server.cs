@@ -95,8 +95,8 @@ namespace pelvodex.Network.MultiPlayer
         /// </summary>
         private Thread acceptThread = null;
         /// <summary>
-        /// Command queue driving the accept thread, where each Accpet entry becomes one
-        /// BeginAccept. Every exit path of OnAcceptRequest therefore queues another Accpet to keep
+        /// Command queue driving the accept thread, where each Accept entry becomes one
+        /// BeginAccept. Every exit path of OnAcceptRequest therefore queues another Accept to keep
         /// exactly one accept pending. The object is also the lock held by StartAccept and by the
         /// accept callback.
         /// </summary>
@@ -126,7 +126,7 @@ namespace pelvodex.Network.MultiPlayer
         /// moves it into blackLists, which OnAcceptRequest checks. Neither set is ever emptied
         /// here.
         /// </summary>
-        private HashSet<IPAddress> blackListCandedates = new HashSet<IPAddress>();
+        private HashSet<IPAddress> blackListCandidates = new HashSet<IPAddress>();
         private HashSet<IPAddress> blackLists = new HashSet<IPAddress>();
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace pelvodex.Network.MultiPlayer
         public bool Start()
         {
             // Nothing clears isRunning, so a second Start on the same instance throws, even after
-            // Stop. The result is StartAccept's: false when binding fails with error code 10048,
+            // Stop. The result is StartAccept's: false when binding fails with AddressAlreadyInUse,
             // true otherwise.
             if (isRunning) throw new Exception();
             isRunning = true;
@@ -187,12 +187,8 @@ namespace pelvodex.Network.MultiPlayer
             // wait until the whole frame is finished.
             lock (clientsLock)
             {
-                foreach (InternalClient client in newClients)
+                foreach (InternalClient c in newClients)
                 {
-                    //
-                    // 念のため
-                    //
-                    InternalClient c = client;
                     // A socket that dropped between acceptance and this frame is skipped. The
                     // Clear below then discards it without a start message and without an entry in
                     // the join list.
@@ -208,7 +204,7 @@ namespace pelvodex.Network.MultiPlayer
                         // delay*2 frames. With delay 3, six frames pass before the player's own
                         // inputs are needed.
                         BufferObject buf = BufferController.CreateData(new Data() { });
-                        c.InsertRecievedQueue(buf);
+                        c.InsertReceivedQueue(buf);
                     }
 
                     c.Start();
@@ -216,19 +212,19 @@ namespace pelvodex.Network.MultiPlayer
                     //
                     // 初期化用データ送信
                     //
-                    InitializeData iData = new InitializeData();
+                    InitializeData initializeData = new InitializeData();
                     // The start message gives the player its ID, the frame it joins at and the
                     // delay. Its Buffer comes from GetInitializeBuffer for that ID, or is empty
                     // when no callback is set.
-                    iData.ID = c.ID;
-                    iData.Frame = frame;
-                    iData.Delay = delay;
+                    initializeData.ID = c.ID;
+                    initializeData.Frame = frame;
+                    initializeData.Delay = delay;
                     if (this.GetInitializeBuffer != null)
-                        iData.Buffer = this.GetInitializeBuffer(c.ID);
+                        initializeData.Buffer = this.GetInitializeBuffer(c.ID);
                     else
-                        iData.Buffer = new byte[0];
+                        initializeData.Buffer = new byte[0];
 
-                    c.Send(BufferController.CreateInitializeClientBuffer(iData));
+                    c.Send(BufferController.CreateInitializeClientBuffer(initializeData));
 
                     //
                     // 初期化データを送ったクライアントをリストに格納
@@ -262,9 +258,8 @@ namespace pelvodex.Network.MultiPlayer
                 // players 0 and 2 sending 3 and 5 bytes, no host payload gives 4 + 4 + 4 + (8+3) +
                 // (8+5) + 4 = 40 bytes.
                 bufferList.AddRange(BitConverter.GetBytes(applyClients.Count));
-                foreach (InternalClient client in applyClients)
+                foreach (InternalClient c in applyClients)
                 {
-                    InternalClient c = client;
                     bufferList.AddRange(BitConverter.GetBytes(c.ID));
                 }
 
@@ -277,13 +272,8 @@ namespace pelvodex.Network.MultiPlayer
                 // Keyed by player ID; being a SortedDictionary, it writes inputs in ascending ID
                 // order whatever order the player list holds.
                 var sendDatas = new SortedDictionary<int, byte[]>();
-                foreach (InternalClient client in clients)
+                foreach (InternalClient c in clients)
                 {
-                    //
-                    // 念のため
-                    //
-                    InternalClient c = client;
-
                     //
                     // 入ってきてなかったらちょっと待つ
                     //
@@ -328,7 +318,7 @@ namespace pelvodex.Network.MultiPlayer
                     {
                         // Only one input is taken per player per frame; any extra queued inputs
                         // stay for later frames.
-                        BufferObject buf = c.PopRecievedQueue();
+                        BufferObject buf = c.PopReceivedQueue();
 
                         //
                         // 性悪サーバー対策
@@ -392,9 +382,8 @@ namespace pelvodex.Network.MultiPlayer
                 //
                 // 切断処理
                 //
-                foreach (InternalClient stopClient in stopClients)
+                foreach (InternalClient c in stopClients)
                 {
-                    InternalClient c = stopClient;
                     // Removal happens here, after the receive loop, because clients cannot be
                     // changed while that loop is enumerating it.
                     clients.Remove(c);
@@ -440,8 +429,7 @@ namespace pelvodex.Network.MultiPlayer
                 }
                 else
                 {
-                    var ret = 0;
-                    bufferList.AddRange(BitConverter.GetBytes(ret));
+                    bufferList.AddRange(BitConverter.GetBytes(0));
                 }
                 byte[] sendData = bufferList.ToArray();
 
@@ -456,13 +444,8 @@ namespace pelvodex.Network.MultiPlayer
                 frameData.Frame = frame;
                 frameData.Buffer = sendData;
 
-                foreach (InternalClient client in clients)
+                foreach (InternalClient c in clients)
                 {
-                    //
-                    // 念のため
-                    //
-                    InternalClient c = client;
-
                     var buffer = BufferController.CreateData(frameData);
 
                     c.Send(buffer);
@@ -479,13 +462,8 @@ namespace pelvodex.Network.MultiPlayer
                     if (frame % 120 == 0)
                     {
                         // Pingを送る
-                        foreach (InternalClient client in clients)
+                        foreach (InternalClient c in clients)
                         {
-                            //
-                            // 念のため
-                            //
-                            InternalClient c = client;
-
                             var buffer = BufferController.Serialize(new RTTData(frame, false));
 
                             c.Send(buffer);
@@ -602,17 +580,17 @@ namespace pelvodex.Network.MultiPlayer
             // first call.
             lock (blackLists)
             {
-                lock (blackListCandedates)
+                lock (blackListCandidates)
                 {
 
                     //候補にあったら、もしくは早めの登録なら本登録
                     //どちらも無かったら候補登録
-                    if (blackListCandedates.Contains(address) || soon)
+                    if (blackListCandidates.Contains(address) || soon)
                     {
                         blackLists.Add(address);
                     }
                     //該当しないなら、なにはともあれ候補登録
-                    blackListCandedates.Add(address);
+                    blackListCandidates.Add(address);
                 }
             }
         }
@@ -631,7 +609,7 @@ namespace pelvodex.Network.MultiPlayer
                     // Unlike the constructor, zero is rejected here. The new limit only affects
                     // later connection attempts; players already above it stay.
                     if (value <= 0) throw new Exception();
-                    this.maxConnectClient = (int)value;
+                    this.maxConnectClient = value;
                 }
             }
             get
@@ -756,9 +734,9 @@ namespace pelvodex.Network.MultiPlayer
 
                     socket.Listen(10);
 
-                    // The first Accpet is queued before the thread starts, so the thread's first
+                    // The first Accept is queued before the thread starts, so the thread's first
                     // command issues the initial BeginAccept.
-                    acceptThreadCommands.Enqueue(AcceptThreadCommand.Accpet);
+                    acceptThreadCommands.Enqueue(AcceptThreadCommand.Accept);
                     acceptThread = new Thread(new ThreadStart(AcceptThread));
                     acceptThread.Start();
 
@@ -773,7 +751,7 @@ namespace pelvodex.Network.MultiPlayer
                     //
                     // すでに起動していた。
                     //
-                    if (ex.ErrorCode == 10048)
+                    if (ex.ErrorCode == (int)SocketError.AddressAlreadyInUse)
                     {
                         // Only this error code turns into a false return; any other socket error
                         // propagates to the caller of Start.
@@ -793,7 +771,7 @@ namespace pelvodex.Network.MultiPlayer
         /// </summary>
         public void StopAccept()
         {
-            // Exit is queued behind any pending Accpet, and Join waits for the thread to read it.
+            // Exit is queued behind any pending Accept, and Join waits for the thread to read it.
             // The socket is closed only after that.
             if (acceptThread != null && acceptThread.IsAlive)
             {
@@ -817,10 +795,10 @@ namespace pelvodex.Network.MultiPlayer
         {
             while (true)
             {
-                // Each Accpet starts one asynchronous accept. The callback, not this loop, queues
+                // Each Accept starts one asynchronous accept. The callback, not this loop, queues
                 // the next one, so connections are handled one at a time.
                 AcceptThreadCommand command = acceptThreadCommands.Dequeue();
-                if (command == AcceptThreadCommand.Accpet)
+                if (command == AcceptThreadCommand.Accept)
                 {
                     socket.BeginAccept(new AsyncCallback(OnAcceptRequest), null);
                 }
@@ -839,7 +817,6 @@ namespace pelvodex.Network.MultiPlayer
                 // Once StopAccept has run, nothing below touches the closed socket.
                 if (acceptThread == null) return;
 
-                Socket server = socket;
                 Socket client = socket.EndAccept(ar);
 
                 //
@@ -853,7 +830,7 @@ namespace pelvodex.Network.MultiPlayer
                     {
                         client.Shutdown(SocketShutdown.Both);
                         client.Close();
-                        acceptThreadCommands.Enqueue(AcceptThreadCommand.Accpet);
+                        acceptThreadCommands.Enqueue(AcceptThreadCommand.Accept);
                         WriteLine("Server : Denied. BlackLists.");
                         return;
                     }
@@ -867,7 +844,7 @@ namespace pelvodex.Network.MultiPlayer
                     // Refused before the handshake, and without a block-list strike.
                     client.Shutdown(SocketShutdown.Both);
                     client.Close();
-                    acceptThreadCommands.Enqueue(AcceptThreadCommand.Accpet);
+                    acceptThreadCommands.Enqueue(AcceptThreadCommand.Accept);
                     WriteLine("Server : Denied. Max Client.");
                     return;
                 }
@@ -885,7 +862,7 @@ namespace pelvodex.Network.MultiPlayer
                     {
                         client.Shutdown(SocketShutdown.Both);
                         client.Close();
-                        acceptThreadCommands.Enqueue(AcceptThreadCommand.Accpet);
+                        acceptThreadCommands.Enqueue(AcceptThreadCommand.Accept);
                         WriteLine("Server : Denied. CanConnectEventHandler.");
                         return;
                     }
@@ -963,7 +940,7 @@ namespace pelvodex.Network.MultiPlayer
                         // adds one.
                         client.Shutdown(SocketShutdown.Both);
                         client.Close();
-                        acceptThreadCommands.Enqueue(AcceptThreadCommand.Accpet);
+                        acceptThreadCommands.Enqueue(AcceptThreadCommand.Accept);
                         WriteLine("Server : Denied. Password.");
                         return;
                     }
@@ -973,7 +950,7 @@ namespace pelvodex.Network.MultiPlayer
                         this.AddBlackList(((IPEndPoint)client.RemoteEndPoint).Address);
                         client.Shutdown(SocketShutdown.Both);
                         client.Close();
-                        acceptThreadCommands.Enqueue(AcceptThreadCommand.Accpet);
+                        acceptThreadCommands.Enqueue(AcceptThreadCommand.Accept);
                         WriteLine("Server : Denied. VersionID.");
                         return;
                     }
@@ -985,7 +962,7 @@ namespace pelvodex.Network.MultiPlayer
                     this.AddBlackList(((IPEndPoint)client.RemoteEndPoint).Address);
                     client.Shutdown(SocketShutdown.Both);
                     client.Close();
-                    acceptThreadCommands.Enqueue(AcceptThreadCommand.Accpet);
+                    acceptThreadCommands.Enqueue(AcceptThreadCommand.Accept);
                     WriteLine("Server : Denied. Timeout.");
                     return;
                 }
@@ -1009,7 +986,7 @@ namespace pelvodex.Network.MultiPlayer
                 AddClient(newClient);
 
                 // Re-arms the accept loop for the next connection.
-                acceptThreadCommands.Enqueue(AcceptThreadCommand.Accpet);
+                acceptThreadCommands.Enqueue(AcceptThreadCommand.Accept);
             }
         }
 
@@ -1025,12 +1002,12 @@ namespace pelvodex.Network.MultiPlayer
         }
 
         /// <summary>
-        /// Commands for the accept thread: Accpet asks for one more pending accept, and Exit ends
+        /// Commands for the accept thread: Accept asks for one more pending accept, and Exit ends
         /// the loop.
         /// </summary>
         private enum AcceptThreadCommand
         {
-            Accpet,
+            Accept,
             Exit,
         }
     }
