@@ -234,7 +234,7 @@ namespace pelvodex
             }
             else
             {
-                renderRectParam.TexturePtr = new IntPtr(0);
+                renderRectParam.TexturePtr = IntPtr.Zero;
             }
 
             Scene.Renderer.RequestRectangle(ref renderRectParam);
@@ -273,7 +273,7 @@ namespace pelvodex
             }
             else
             {
-                renderRectParamEx1.TexturePtr = new IntPtr(0);
+                renderRectParamEx1.TexturePtr = IntPtr.Zero;
             }
 
             Scene.Renderer.RequestRectangle(ref renderRectParamEx1);
@@ -412,7 +412,7 @@ namespace pelvodex
             }
             else
             {
-                parm.TexturePtr = new IntPtr(0);
+                parm.TexturePtr = IntPtr.Zero;
             }
 
             parm.ColorUL = colors[0];

@@ -231,7 +231,7 @@ namespace pelvodex
 				ColorLL = colors[3], //lower left
 			};
 			if (texture != null) { sr.TexturePtr = texture.Pointer; }
-			else { sr.TexturePtr = new IntPtr(0); }
+			else { sr.TexturePtr = IntPtr.Zero; }
 
 			Renderer.RequestRectangle(ref sr);
 		}
@@ -285,7 +285,7 @@ namespace pelvodex
 				RectangleColor = color
 			};
 			if (texture != null) { sr.TexturePtr = texture.Pointer; }
-			else { sr.TexturePtr = new IntPtr(0); }
+			else { sr.TexturePtr = IntPtr.Zero; }
 
 			Renderer.RequestRectangle(ref sr);
 		}
