@@ -71,12 +71,10 @@ namespace pelvodex
 
 			if (size == 4)
 			{
-				uint _color = color;
-
 				unsafe
 				{
 					uint* _pdest = (uint*)((byte*)Pixels + Pitch * y + size * x);
-					*(_pdest) = _color;
+					*(_pdest) = color;
 
 				}
 				return true;
@@ -104,8 +102,6 @@ namespace pelvodex
 
 			if (size == 4)
 			{
-				uint _color = color;
-
 				unsafe
 				{
 					for (int y = ULy; y < LRy; y++)
@@ -113,7 +109,7 @@ namespace pelvodex
 						for (int x = ULx; x < LRx; x++)
 						{
 							uint* _pdest = (uint*)((byte*)Pixels + Pitch * y + size * x);
-							*(_pdest) = _color;
+							*(_pdest) = color;
 						}
 					}
 

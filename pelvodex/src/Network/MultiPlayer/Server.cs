@@ -856,9 +856,7 @@ namespace pelvodex.Network.MultiPlayer
                 {
                     // The callback sees the raw socket before any handshake bytes are read. A
                     // false result closes it without a strike.
-                    bool check = this.CanConnectEventHandler(client);
-
-                    if (check == false)
+                    if (this.CanConnectEventHandler(client) == false)
                     {
                         client.Shutdown(SocketShutdown.Both);
                         client.Close();
